@@ -1,0 +1,20 @@
+using OxyPlot;
+using OxyPlot.WindowsForms;
+using System.Drawing;
+
+namespace Dalleno.Adapters.OxyPlot.Drawing
+{
+    public static class PlotModelGraphImage
+    {
+        /// <summary>
+        /// Renders the plot to a bitmap through OxyPlot's PNG exporter, using the exporter's
+        /// default size.
+        /// </summary>
+        public static Image Create(PlotModel plotModel)
+        {
+            var graph = new PngExporter().ExportToBitmap(plotModel);
+
+            return graph;
+        }
+    }
+}
