@@ -23,7 +23,7 @@ using Dalleno.ZalriRia.Dependencies.Dalleno.Helpers;
 using Dalleno.ZalriRia.Dependencies.Dalleno.Helpers.MigraDoc;
 using Dalleno.ZalriRia.Dependencies.Dalleno.Helpers.WindowsForms;
 using Dalleno.ZalriRia.Properties;
-using PdfSharp.Fonts;
+using PdfSharpCore.Fonts;
 using Dalleno.Adapters.MigraDoc.IO;
 using Dalleno.Adapters.IO.MigraDoc;
 
@@ -84,6 +84,9 @@ namespace Dalleno.ZalriRia
             // then made available to it.
             GlobalFontSettings.FontResolver = EZFontResolver.Get;
             EZFontResolver.Get.AddSystemFont();
+            // Report images are read through ImageSharp.
+            MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.ImageSourceImpl =
+                new PdfSharpCore.Utils.ImageSharpImageSource<SixLabors.ImageSharp.PixelFormats.Rgba32>();
 
             // The first command-line argument, if present, is the report file to open; otherwise
             // the path is null.

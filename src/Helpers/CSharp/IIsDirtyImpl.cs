@@ -29,7 +29,7 @@ namespace Dalleno.Helpers.CSharp
         /// Marks the object dirty on later changes of the named properties; boundNow false keeps
         /// binding itself from setting the flag.
         /// </summary>
-        public static void On(IIsDirty thisIsDirty, params string[] propertyNames)
+        public static void On(this IIsDirty thisIsDirty, params string[] propertyNames)
         {
             foreach (var propertyName in propertyNames)
             {

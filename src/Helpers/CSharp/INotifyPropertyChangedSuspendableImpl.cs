@@ -44,7 +44,7 @@ namespace Dalleno.Helpers.CSharp
         }
 
         public static void FieldSet<T, TField>(
-            T thisINotifyPropertyChangedSuspendable,
+            this T thisINotifyPropertyChangedSuspendable,
             TField value,
             string fieldName = null,
             Action raise = null,

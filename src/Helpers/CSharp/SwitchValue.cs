@@ -102,3 +102,74 @@ namespace Dalleno.Helpers.CSharp
         }
     }
 }
+
+namespace Dalleno.Helpers.CSharp
+{
+    /// <summary>
+    /// Runs the first case whose value equals the input (or, for a type case, whose type the
+    /// input is an instance of); also called as x.On(). A value case with a result continues as a
+    /// SwitchValue&lt;TResult&gt;.
+    /// </summary>
+    public static class SwitchValue
+    {
+        public static Switch<TExpr> On<TExpr>(this TExpr expr, Func<TExpr, TExpr, bool> comparer = null)
+        {
+            return new Switch<TExpr>(expr, comparer ?? ((expr1, expr2) => object.Equals(expr1, expr2)));
+        }
+
+        public sealed class Switch<TExpr>
+        {
+            private readonly TExpr expr;
+            private readonly Func<TExpr, TExpr, bool> comparer;
+            private bool handled = false;
+
+            internal Switch(TExpr expr, Func<TExpr, TExpr, bool> comparer)
+            {
+                this.expr = expr;
+                this.comparer = comparer;
+            }
+
+            public Switch<TExpr> Case(TExpr caseValue, Action action)
+            {
+                if (!this.handled && this.comparer(this.expr, caseValue))
+                {
+                    this.handled = true;
+                    action();
+                }
+                return this;
+            }
+
+            public SwitchValue<TResult>.Switch<TExpr> Case<TResult>(TExpr caseValue, Func<TResult> func)
+            {
+                return SwitchValue<TResult>.On(this.expr, this.handled ? (expr1, expr2) => false : this.comparer).Case(caseValue, func);
+            }
+
+            public Switch<TExpr> Case<TCase>(Action<TCase> action)
+            {
+                if (!this.handled && this.expr is TCase)
+                {
+                    this.handled = true;
+                    action((TCase)(object)this.expr);
+                }
+                return this;
+            }
+
+            public void Default()
+            {
+                Default(() =>
+                {
+                    throw new ArgumentException(string.Format("SwitchValue {0} {1}", typeof(TExpr), this.expr), "expr");
+                });
+            }
+
+            public void Default(Action action)
+            {
+                if (!this.handled)
+                {
+                    this.handled = true;
+                    action();
+                }
+            }
+        }
+    }
+}

@@ -1,11 +1,11 @@
 using Dalleno.Helpers;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Shapes.Charts;
-using MigraDoc.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Shapes.Charts;
+using MigraDocCore.DocumentObjectModel.Tables;
 using System;
 using System.Linq;
-using PdfSharp.Drawing;
+using PdfSharpCore.Drawing;
 
 namespace Dalleno.Helpers.MigraDoc {
 	public static class ExtensionMethods {
@@ -230,7 +230,7 @@ namespace Dalleno.Helpers.MigraDoc {
 			formattedText.Underline = underline;
 			return thisParagraph;
 		}
-		public static Paragraph Color( this Paragraph thisParagraph, global::MigraDoc.DocumentObjectModel.Color color ) {
+		public static Paragraph Color( this Paragraph thisParagraph, global::MigraDocCore.DocumentObjectModel.Color color ) {
 			FormattedText formattedText = thisParagraph.Elements.Count == 0 ? null : thisParagraph.Elements[0] as FormattedText;
 			if(formattedText == null) formattedText = thisParagraph.AddFormattedText();
 			formattedText.Color = color;

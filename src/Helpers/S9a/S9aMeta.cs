@@ -67,7 +67,7 @@ namespace Dalleno.Helpers.S9a
             },
         };
 
-        public static void AddIDTexts(BulkItem bulk)
+        public static void AddIDTexts(this BulkItem bulk)
         {
             for (int i = 1; i < 5; ++i)
             {
@@ -112,7 +112,7 @@ namespace Dalleno.Helpers.S9a
             }
         }
 
-        public static bool CheckLicensing(BulkItem file)
+        public static bool CheckLicensing(this BulkItem file)
         {
             return file.Value("HEAD", "WATERMARK") == Watermark(file)
                 && Verify(file.Value("HEAD", "FEATURE_LIST"), file.Value("HEAD", "SIGNED_HASH"))
@@ -129,7 +129,7 @@ namespace Dalleno.Helpers.S9a
         }
         #endregion
 
-        public static void Clean(BulkItem item)
+        public static void Clean(this BulkItem item)
         {
             if (item is BulkSection)
             {
@@ -172,7 +172,7 @@ namespace Dalleno.Helpers.S9a
             }
         }
 
-        public static bool IsSupported(BulkItem item)
+        public static bool IsSupported(this BulkItem item)
         {
             var section = item as BulkSection;
             return section != null

@@ -1,6 +1,6 @@
 using Dalleno.Bulk;
 using Dalleno.Helpers.CSharp;
-using Dalleno.Localization;
+using Localization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -175,7 +175,7 @@ namespace Dalleno.Helpers.S9a
         /// <summary>
         /// Localize must run first, because lng is null until it does.
         /// </summary>
-        public static String Prettify(String str)
+        public static String Prettify(this String str)
         {
             // These keys skip the capitalising fallback. An unknown key is shown as given, and the
             // empty string never reaches str.First(), which would throw on an empty sequence.
@@ -198,7 +198,7 @@ namespace Dalleno.Helpers.S9a
         /// sub-item values, then NAME, NR or ID, then the prettified name. Every label except a
         /// fixed one stays bound to the item, so renames update the view.
         /// </summary>
-        public static RefRead<String> Name(BulkItem item, String emptyName = null, BulkItem context = null)
+        public static RefRead<String> Name(this BulkItem item, String emptyName = null, BulkItem context = null)
         {
             if (context == null)
             {
@@ -251,7 +251,7 @@ namespace Dalleno.Helpers.S9a
             Func<string> fallbackName = () => Prettify(item.Name);
             // The placeholder text is computed once, here; an empty bound string is replaced by
             // it.
-            Func<String, String> intercept = RefRead<String>.InterceptStringEmptyUnnamed((emptyName == null ? fallbackName() : emptyName));
+            Func<String, String> intercept = InterceptStringEmptyUnnamed((emptyName == null ? fallbackName() : emptyName));
             RefRead<String> defaultRefRead = new RefRead<String>(fallbackName, raise => Binder.Bind(item, "Name", raise), intercept);
 
             return SwitchType<RefRead<String>>.On(item)
@@ -296,7 +296,7 @@ namespace Dalleno.Helpers.S9a
         /// Returns display text for an item: a number with its unit, a binary symbol, localized
         /// text, or a composite summary of a section.
         /// </summary>
-        public static RefRead<String> Value(BulkItem item, BulkItem context = null)
+        public static RefRead<String> Value(this BulkItem item, BulkItem context = null)
         {
             if (context == null)
             {
@@ -425,7 +425,7 @@ namespace Dalleno.Helpers.S9a
         /// Lists what to show for an item: a data item shows itself, and known sections show a
         /// filtered, ordered mix of their data and sub-sections.
         /// </summary>
-        public static IList<BulkItem> PresentationItems(BulkItem item)
+        public static IList<BulkItem> PresentationItems(this BulkItem item)
         {
             return SwitchType<IEnumerable<BulkItem>>.On(item)
 

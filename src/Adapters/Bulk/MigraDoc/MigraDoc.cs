@@ -10,8 +10,8 @@ using Dalleno.ZalriRia.Dependencies.Dalleno.Helpers;
 
 using Dalleno.Bulk;
 
-using MD = MigraDoc.DocumentObjectModel;
-using MDT = MigraDoc.DocumentObjectModel.Tables;
+using MD = MigraDocCore.DocumentObjectModel;
+using MDT = MigraDocCore.DocumentObjectModel.Tables;
 
 namespace Dalleno.Adapters.Bulk.MigraDoc
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 
-using MigraDocImage = MigraDoc.DocumentObjectModel.Shapes.Image;
+using MigraDocImage = MigraDocCore.DocumentObjectModel.Shapes.Image;
 
 namespace Dalleno.Adapters.Drawing.MigraDoc
 {

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 
-using MigraDocImage = MigraDoc.DocumentObjectModel.Shapes.Image;
+using MigraDocImage = MigraDocCore.DocumentObjectModel.Shapes.Image;
 
 namespace Dalleno.Adapters.Drawing.MigraDoc
 {
@@ -18,7 +18,8 @@ namespace Dalleno.Adapters.Drawing.MigraDoc
             using (var memoryStream = new MemoryStream())
             {
                 image.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
-                return new MigraDocImage("base64:" + Convert.ToBase64String(memoryStream.ToArray()));
+                var bytes = memoryStream.ToArray();
+                return new MigraDocImage { Source = MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.FromBinary(Guid.NewGuid() + ".png", () => bytes) };
             }
         }
     }

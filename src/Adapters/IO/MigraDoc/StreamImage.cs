@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-using MigraDocImage = MigraDoc.DocumentObjectModel.Shapes.Image;
+using MigraDocImage = MigraDocCore.DocumentObjectModel.Shapes.Image;
 
 namespace Dalleno.Adapters.IO.MigraDoc
 {
@@ -18,9 +18,9 @@ namespace Dalleno.Adapters.IO.MigraDoc
             using (var memoryStream = new MemoryStream())
             {
                 stream.CopyTo(memoryStream);
-                // The "base64:" prefix makes MigraDoc read the image from inline data instead of a
-                // file path.
-                return new MigraDocImage("base64:" + Convert.ToBase64String(memoryStream.ToArray()));
+                // The image is read from the copied bytes; its unique name keeps images apart.
+                var bytes = memoryStream.ToArray();
+                return new MigraDocImage { Source = MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.FromBinary(Guid.NewGuid() + ".png", () => bytes) };
             }
         }
     }

@@ -1,6 +1,6 @@
 using System.IO;
 
-using MigraDocImage = MigraDoc.DocumentObjectModel.Shapes.Image;
+using MigraDocImage = MigraDocCore.DocumentObjectModel.Shapes.Image;
 
 namespace Dalleno.Adapters.IO.MigraDoc
 {

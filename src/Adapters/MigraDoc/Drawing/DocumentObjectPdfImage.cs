@@ -1,8 +1,8 @@
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.Rendering;
 using Dalleno.Helpers.MigraDoc;
-using PdfSharp;
-using PdfSharp.Drawing;
+using PdfSharpCore;
+using PdfSharpCore.Drawing;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -37,7 +37,13 @@ namespace Dalleno.Adapters.MigraDoc.Drawing
 
             var formattedDocument = documentRenderer.FormattedDocument;
             List<Bitmap> bitmaps = new List<Bitmap>();
-            var pageRenderOptions = PageRenderOptions.All;
+            // The pages are drawn by rendering the document to PDF and the PDF pages to bitmaps,
+            // since PdfSharpCore has no GDI+ drawing surface.
+            var pdfRenderer = new PdfDocumentRenderer(true) { Document = documentObject.ToDocument() };
+            pdfRenderer.RenderDocument();
+            var pdfStream = new MemoryStream();
+            pdfRenderer.Save(pdfStream, false);
+            var pdfiumDocument = PdfiumViewer.PdfDocument.Load(pdfStream);
 
             #region Draw pages
 
@@ -50,18 +56,7 @@ namespace Dalleno.Adapters.MigraDoc.Drawing
                 int height = (int)(pageInfo.Height.Inch * dpi);
 
                 // Landscape pages swap width and height so the bitmap matches the rotated page.
-                var bitmap = pageInfo.Orientation == PdfSharp.PageOrientation.Portrait ? new Bitmap(width, height) : new Bitmap(height, width);
-
-                var graphics = System.Drawing.Graphics.FromImage(bitmap);
-                var xGraphics = XGraphics.FromGraphics(graphics, new PdfSharp.Drawing.XSize(pageInfo.Width, pageInfo.Height));
-
-                // PdfSharp works in points (72 per inch); scaling by dpi / 72 maps points to
-                // pixels.
-                xGraphics.ScaleTransform(dpi / 72, dpi / 72);
-
-                // Bitmaps start transparent, so the page is cleared to white before rendering.
-                graphics.Clear(System.Drawing.Color.White);
-                documentRenderer.RenderPage(xGraphics, index, pageRenderOptions);
+                var bitmap = pageInfo.Orientation == PdfSharpCore.PageOrientation.Portrait ? pdfiumDocument.Render(index - 1, width, height) : pdfiumDocument.Render(index - 1, height, width);
 
                 bitmaps.Add(bitmap);
             }

@@ -1,14 +1,14 @@
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.Rendering;
 
-using MigraDoc.DocumentObjectModel.Shapes;
-using PdfSharp;
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
-using PdfSharp.Pdf.IO;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using PdfSharpCore;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Pdf;
+using PdfSharpCore.Pdf.IO;
 using PdfiumViewer;
 using System.Windows.Forms;
-using MigraDoc.DocumentObjectModel.IO;
+using MigraDocCore.DocumentObjectModel.IO;
 
 namespace Dalleno.Adapters.MigraDoc.Drawing
 {

@@ -1,4 +1,4 @@
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 using Dalleno.Formatters.MigraDoc.Pdf;
 using System;
 using System.Collections.Generic;

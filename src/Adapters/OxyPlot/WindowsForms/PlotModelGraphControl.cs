@@ -19,7 +19,7 @@ namespace Dalleno.Adapters.OxyPlot.WindowsForms
     {
       // The plot view fills the control and the button panel docks to the bottom; the view is
       // added first so the docked panel takes its space.
-      var graph = new PlotView().SizeFill(true);
+      var graph = new PlotView().SizeFill();
       Controls.Add(graph);
       graph.Model = plotModel;
       // Disabled so the graph is display-only and pans or zooms do not change what gets exported.

@@ -1,5 +1,5 @@
 using Dalleno.S9aReport;
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 using System.Collections.Generic;
 
 namespace Dalleno.Adapters.S9aReport.MigraDoc

@@ -1,5 +1,5 @@
-using MigraDoc.DocumentObjectModel;
-using PdfSharp.Drawing;
+using MigraDocCore.DocumentObjectModel;
+using PdfSharpCore.Drawing;
 using System.Collections.Generic;
 using System.Linq;
 using Dalleno.S9aReport;
@@ -7,10 +7,11 @@ using Dalleno.Bulk;
 using System.Text.RegularExpressions;
 using Dalleno.Helpers.MigraDoc;
 using System.IO;
-using MigraDoc.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel.Tables;
 using System;
 using Dalleno.Helpers.S9a;
-using MigraDoc.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using ImageSource = MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource;
 
 namespace Dalleno.Adapters.S9aReport.MigraDoc
 {
@@ -38,12 +39,12 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
             paragraphTitle.AddText(S9aPrettify.Prettify("Test_Report"));
             paragraphTitle.Format.OutlineLevel = OutlineLevel.Level1;
 
-            var tableHolding = new global::MigraDoc.DocumentObjectModel.Tables.Table();
+            var tableHolding = new global::MigraDocCore.DocumentObjectModel.Tables.Table();
             tableHolding.AddColumn();
             var tr = tableHolding.AddRow();
             tr.Height = Unit.FromCentimeter(1);
 
-            var tableMetaInfo = new global::MigraDoc.DocumentObjectModel.Tables.Table();
+            var tableMetaInfo = new global::MigraDocCore.DocumentObjectModel.Tables.Table();
             tableMetaInfo.Borders.Width = Unit.FromCentimeter(0.020);
             // Metadata columns are wider when the table sits in the page header.
             Unit parameterColumnWidth = root.MergeMetaInfoWithHeader ? Unit.FromCentimeter(5) : Unit.FromCentimeter(4.5);
@@ -178,8 +179,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                 var paragraphLogo = new Paragraph();
                 paragraphLogo.Alignment(ParagraphAlignment.Center);
 
-                // An empty LogoLocation selects the built-in logo, which is embedded as a base64
-                // image string.
+                // An empty LogoLocation selects the built-in logo, which is embedded from its bytes.
                 if (root.LogoLocation == "")
                 {
                     //Lanledex Logo
@@ -189,7 +189,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                     image.Save(ms, image.RawFormat);
                     byte[] imageBytes = ms.ToArray();
 
-                    string imagePathString = "base64:" + Convert.ToBase64String(imageBytes);
+                    var imagePathString = ImageSource.FromBinary(Guid.NewGuid() + ".png", () => imageBytes);
 
                     // Whichever of the 2 cm height and 10 cm width limits binds first sets the
                     // size; e.g. 400x100 px gives 2/100=0.02 and 10/400=0.025, so the height is
@@ -209,7 +209,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                 }
                 else
                 {
-                    Image image = new Image(root.LogoLocation);
+                    Image image = new Image { Source = ImageSource.FromFile(root.LogoLocation) };
                     image.LockAspectRatio = true;
 
                     // The image is first shrunk to at most 2 cm high, then shrunk further if it is
@@ -337,7 +337,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                 primaryTopMarginOffset += 0.1;
             }
 
-            var primaryHeaderTable = new global::MigraDoc.DocumentObjectModel.Tables.Table();
+            var primaryHeaderTable = new global::MigraDocCore.DocumentObjectModel.Tables.Table();
             primaryHeaderTable.Borders.Width = Unit.FromCentimeter(0.020);
 
             primaryHeaderTable.AddColumn(Unit.FromCentimeter(20));
@@ -355,7 +355,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
             }
 
             //Creating Footers
-            Table footerTable = new global::MigraDoc.DocumentObjectModel.Tables.Table();
+            Table footerTable = new global::MigraDocCore.DocumentObjectModel.Tables.Table();
             footerTable.Rows.Alignment = RowAlignment.Center;
             if (root.ShowFooter)
             {

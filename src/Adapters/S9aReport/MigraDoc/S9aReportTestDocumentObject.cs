@@ -12,18 +12,17 @@ using Dalleno.Helpers.S9a;
 using Dalleno.Helpers;
 using Dalleno.S9aReport;
 using Dalleno.ZalriRia.Dependencies.Dalleno.Helpers;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Tables;
-using PdfSharp;
-using PdfSharp.Drawing;
-using PdfSharp.Drawing.BarCodes;
-using PdfSharp.Pdf;
-using PdfSharp.Pdf.IO;
-using Image = MigraDoc.DocumentObjectModel.Shapes.Image;
-using Table = MigraDoc.DocumentObjectModel.Tables.Table;
-using TextAlignment = MigraDoc.DocumentObjectModel.TextAlignment;
-using Unit = MigraDoc.DocumentObjectModel.Unit;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using PdfSharpCore;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Drawing.BarCodes;
+using PdfSharpCore.Pdf;
+using PdfSharpCore.Pdf.IO;
+using Image = MigraDocCore.DocumentObjectModel.Shapes.Image;
+using Table = MigraDocCore.DocumentObjectModel.Tables.Table;
+using Unit = MigraDocCore.DocumentObjectModel.Unit;
 using ImageFormat = System.Drawing.Imaging.ImageFormat;
 
 namespace Dalleno.Adapters.S9aReport.MigraDoc
@@ -172,7 +171,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                         // point.
                         if (resultItem[usedSetting].Value != "0" && recordItem.Exists("TIME") && (string)recordItem["EVENT"] != "Timeout" )
                         {
-                            var point = new OxyPlot.Series.ScatterPoint(resultItem[usedSetting], recordItem["TIME"]);
+                            var point = new global::OxyPlot.Series.ScatterPoint(resultItem[usedSetting], recordItem["TIME"]);
                             point.Tag = resultItem["NAME"].Value;
 
                             // lastX of 0 means no point yet. A real x of 0 is already filtered out
@@ -473,7 +472,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                             // any record with a TIME and a nonzero x counts.
                             if (resultItem[usedSetting].Value != "0" && recordItem.Exists("TIME"))
                             {
-                                var point = new OxyPlot.Series.ScatterPoint(resultItem[usedSetting], recordItem["TIME"]);
+                                var point = new global::OxyPlot.Series.ScatterPoint(resultItem[usedSetting], recordItem["TIME"]);
                                 point.Tag = resultItem["NAME"].Value;
 
                                 if (lastX == 0)
@@ -847,9 +846,9 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                                         {
                                             // Only cells made of exactly three lines are used as
                                             // points; other cells add no value for this row.
-                                            if (item_value2.Split("\n").Count() == 3)
+                                            if (item_value2.Split('\n').Count() == 3)
                                             {
-                                                splitAfter.Add(item_value2.Split("\n"));
+                                                splitAfter.Add(item_value2.Split('\n'));
                                             }
                                         }
                                         var valuelist = new List<double>();

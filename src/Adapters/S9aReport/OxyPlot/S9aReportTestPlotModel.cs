@@ -8,10 +8,10 @@ using Dalleno.Helpers.CSharp;
 using Dalleno.Helpers.S9a;
 using Dalleno.S9aReport;
 using Dalleno.ZalriRia.Dependencies.Dalleno.Helpers;
-using Dalleno.ZalriRia.Dependencies.Dalleno.Helpers.Extensions;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
+using OxyPlot.Legends;
 
 namespace Dalleno.Adapters.S9aReport.OxyPlot
 {
@@ -35,8 +35,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 			            	? hintList.Where(i => i.StartsWith("3")).ToArray()
 			            	: hintList.Where(i => i.StartsWith("U") || i.StartsWith("I")).ToArray();
 
-			LegendBorder = OxyColors.Black;
-			LegendBackground = OxyColors.White;
+			Legends.Add(new Legend { LegendBorder = OxyColors.Black, LegendBackground = OxyColors.White });
 
 			var trackerFormatDict = new Dictionary<string, ScatterSeries>();
 			var markerId = 1;
@@ -203,8 +202,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 			// times this value.
 			var yMarkerLineValue = Double.Parse(testSection["SETTINGS"]["STATE", 1].All("MAX_DURATION")[0].Value, CultureInfo.InvariantCulture);
 
-			LegendBorder = OxyColors.Black;
-			LegendBackground = OxyColors.White;
+			Legends.Add(new Legend { LegendBorder = OxyColors.Black, LegendBackground = OxyColors.White });
 
 			var trackerFormatDict = new Dictionary<string, ScatterSeries>();
 			var markerId = 1;
@@ -541,13 +539,16 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 				}
 			}
 
-			LegendPlacement = LegendPlacement.Inside;
-			LegendPosition = LegendPosition.RightTop;
+			Legends.Add(new Legend
+			{
+				LegendPlacement = LegendPlacement.Inside,
+				LegendPosition = LegendPosition.RightTop,
+				LegendSymbolLength = 24,
+				LegendBackground = OxyColors.White,
+				LegendBorder = OxyColors.Black,
+				LegendBorderThickness = 1,
+			});
 			IsLegendVisible = true;
-			LegendSymbolLength = 24;
-			LegendBackground = OxyColors.White;
-			LegendBorder = OxyColors.Black;
-			LegendBorderThickness = 1;
 		}
 
 		private void FillTestCtMagnetization(S9aReportTest test, IList<string> hintList)

@@ -1,7 +1,6 @@
 using Dalleno.Helpers.CSharp;
 using Dalleno.Helpers.S9a;
 using Dalleno.Helpers.WindowsForms;
-using Dalleno.Helpers.WindowsForms.Attributes;
 using Dalleno.S9aReport;
 using Dalleno.ZalriRia.Dependencies.Dalleno.Helpers.WindowsForms;
 using System;

@@ -165,13 +165,13 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
           }
           else if (view.Name == HEADERFOOTERTEMPLATE)
           {
-            selectedControl = AdapterResolver.Resolve(view.Type, root, view.HintList).SizeAuto();
+            selectedControl = ((Control)AdapterResolver.Resolve(view.Type, root, view.HintList)).SizeAuto();
             panel.Controls.AddAtomic(selectedControl);
             splitContainer.Panel1Collapsed = true;
           }
           else
           {
-            selectedControl = AdapterResolver.Resolve(view.Type, selected, view.HintList).SizeAuto();
+            selectedControl = ((Control)AdapterResolver.Resolve(view.Type, selected, view.HintList)).SizeAuto();
             panel.Controls.AddAtomic(selectedControl);
             splitContainer.Panel1Collapsed = false;
           }

@@ -3,8 +3,8 @@ using System.IO;
 using System.Runtime.Serialization;
 using Dalleno.Helpers.MigraDoc;
 using Dalleno.Helpers.CSharp;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.Rendering;
 
 namespace Dalleno.Formatters.MigraDoc.Pdf
 {

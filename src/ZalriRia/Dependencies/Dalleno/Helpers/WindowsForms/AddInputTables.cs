@@ -15,7 +15,7 @@ namespace Dalleno.ZalriRia.Dependencies.Dalleno.Helpers.WindowsForms
         /// removed when the list shrinks. Each edit copies all boxes back to dataSource by index
         /// and marks the report dirty.
         /// </summary>
-        public static void AddTextInputTable(SlimLayoutSpacingPanel panel, List<string> dataSource, int columns, List<TextBox> controls, int widthMultiplier, S9aReportRoot root)
+        public static void AddTextInputTable(this SlimLayoutSpacingPanel panel, List<string> dataSource, int columns, List<TextBox> controls, int widthMultiplier, S9aReportRoot root)
         {
             if (dataSource.Count() > controls.Count())
             {
@@ -45,7 +45,7 @@ namespace Dalleno.ZalriRia.Dependencies.Dalleno.Helpers.WindowsForms
             }
         }
 
-        public static void AddTextInputTable(SlimLayoutSpacingPanel panel, List<string> dataSource, int columns, List<TextBox> controls, int widthMultiplier, S9aReportGroup group, string ChangeElementName, int spacerwidth = 0)
+        public static void AddTextInputTable(this SlimLayoutSpacingPanel panel, List<string> dataSource, int columns, List<TextBox> controls, int widthMultiplier, S9aReportGroup group, string ChangeElementName, int spacerwidth = 0)
         {
             if (spacerwidth > 0)
             {
