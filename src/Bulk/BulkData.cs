@@ -103,7 +103,19 @@ namespace Dalleno.Bulk
 
 	public class BulkSection: BulkItem
 	{
-		readonly BindingList<BulkItem> items = new BindingList<BulkItem>();
+		readonly BindingList<BulkItem> items = new ItemBindingList();
+
+		/// <summary>
+		/// Clears the Parent of a removed item, which ListChanged can no longer reach.
+		/// </summary>
+		private class ItemBindingList : BindingList<BulkItem>
+		{
+			protected override void RemoveItem(int index)
+			{
+				this[index].Parent = null;
+				base.RemoveItem(index);
+			}
+		}
 
 		public BulkSection(string name, IEnumerable<BulkItem> items = null): base(name)
 		{
@@ -117,8 +129,7 @@ namespace Dalleno.Bulk
 			this.items.ListChanged += (sender, args) =>
 			{
 				SwitchValue.On(args.ListChangedType)
-					.Case(ListChangedType.ItemAdded, () => this.items[args.NewIndex].Parent = this)
-					.Case(ListChangedType.ItemDeleted, () => this.items[args.NewIndex].Parent = null);
+					.Case(ListChangedType.ItemAdded, () => this.items[args.NewIndex].Parent = this);
 			};
 
 			foreach (var item in items)

@@ -15,9 +15,9 @@ namespace Dalleno.Bulk
 	/// </summary>
 	public abstract class BulkItem : IList<BulkItem>, IIsDirty
 	{
-		public const string RegexStringName = "[A-Za-z_][A-Za-z0-9_]*";
-		public const string RegexStringValueQuoted = "[^\"\\r\\n]*";
-		public const string RegexStringValueUnquoted = "[^\"\\s]+";
+		public const string RegexStringName = "[A-Za-z0-9_]+";
+		public const string RegexStringValueQuoted = "[^\"]*";
+		public const string RegexStringValueUnquoted = "[^\"]*";
 		public const string RegexStringDynamicLabel = "IDLABEL";
 		public const string RegexStringDynamicText = "IDTEXT";
 		public const string RegexStringDynamicNumber = "[0-9]+";
@@ -32,7 +32,8 @@ namespace Dalleno.Bulk
 		}
 
 		/// <summary>
-		/// Throws when the value cannot be written with the given quoting.
+		/// Throws when the value cannot be written with the given quoting: neither form holds a
+		/// double quote. Display values (with spaces, units, line breaks) pass.
 		/// </summary>
 		protected static void CheckValue(string value, bool quoted)
 		{

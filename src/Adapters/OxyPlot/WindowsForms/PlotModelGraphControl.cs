@@ -25,7 +25,7 @@ namespace Dalleno.Adapters.OxyPlot.WindowsForms
       // Disabled so the graph is display-only and pans or zooms do not change what gets exported.
       graph.Enabled = false;
       // Marks wheel events handled so the plot does not react to the wheel.
-      graph.MouseWheel += (sender, args) => ((HandledMouseEventArgs)args).Handled = true;
+      graph.MouseWheel += (sender, args) => { if (args is HandledMouseEventArgs handled) handled.Handled = true; };
 
       var bottomPanel = new SlimLayoutPanel()
         .RowCount(1)
