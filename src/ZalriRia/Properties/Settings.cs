@@ -10,7 +10,7 @@ namespace Dalleno.ZalriRia.Properties
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
         [UserScopedSetting]
-        [DefaultSettingValue("")]
+        [DefaultSettingValue("English")]
         public string Language
         {
             get { return (string)this["Language"]; }
