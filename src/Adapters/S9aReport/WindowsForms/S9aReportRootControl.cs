@@ -321,7 +321,9 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
         CheckBoxes = true;
         bool mouseIsDown = false;
 
-        MouseDown += (sender, args) =>
+        // Set when a drag starts, so that selections made while dragging keep the multi-selection
+        // (a plain click selects on mouse up under Mono, after MouseDown).
+        ItemDrag += (sender, args) =>
         {
           mouseIsDown = true;
         };

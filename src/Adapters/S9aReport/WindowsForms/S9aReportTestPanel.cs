@@ -2,6 +2,7 @@ using Dalleno.Helpers.CSharp;
 using Dalleno.Helpers.S9a;
 using Dalleno.Helpers.WindowsForms;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace Dalleno.Adapters.S9aReport.WindowsForms
@@ -24,7 +25,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
             foreach (var flag in new[] { "IncludeSettings", "IncludeResult", "IncludeGraph", "IncludeTimeStamp", "IncludeReference", "PageBreak" })
             {
                 var flagBox = new CheckBox().SizeAuto();
-                flagBox.Text = S9aPrettify.Prettify(flag);
+                flagBox.Text = S9aPrettify.Prettify(Regex.Replace(flag, "(?<=.)([A-Z])", "_$1"));
                 Binder.Bind<bool>(test, flag, flagBox, "Checked", true);
                 this.Controls.Add(flagBox);
             }
