@@ -321,10 +321,12 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
         CheckBoxes = true;
         bool mouseIsDown = false;
 
-        // Set when a drag starts, so that selections made while dragging keep the multi-selection
-        // (a plain click selects on mouse up under Mono, after MouseDown).
-        ItemDrag += (sender, args) =>
+        MouseDown += (sender, args) =>
         {
+          // Mono selects on mouse up; the node is selected here, before the mouse counts as down,
+          // as Windows does on mouse down, so a click replaces the selection and a drag moves it.
+          mouseIsDown = false;
+          SelectedNode = GetNodeAt(args.Location) ?? SelectedNode;
           mouseIsDown = true;
         };
 
@@ -829,6 +831,8 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
         TreeNode targetGroupNode = removedGroupNode.PrevNode ?? removedGroupNode.NextNode;
         bool atEnd = targetGroupNode == removedGroupNode.PrevNode;
         Update(() => Remove(removedGroupNode));
+        // The selection (the removed group) must not stand in for the tests that move.
+        selectedNodes.Clear();
         MoveInside(targetGroupNode, removedGroupNode.Nodes, atEnd);
       }
     }
