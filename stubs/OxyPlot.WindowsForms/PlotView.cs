@@ -1,11 +1,12 @@
 // Stand-in for OxyPlot.WindowsForms (not served here): only the members this program calls.
-// Shows its model as a picture rendered by PngExporter at the control's client size. It does not
-// implement IPlotView, so the model is never attached to it and can also be exported elsewhere.
+// Shows its model as a picture rendered by PngExporter at the control's client size. Like the real
+// one it attaches itself to its model, so the model's InvalidatePlot (as after an axes switch) paints
+// it anew; an attached model can still be exported elsewhere.
 using System.Windows.Forms;
 
 namespace OxyPlot.WindowsForms
 {
-    public class PlotView : Control
+    public class PlotView : Control, IPlotView
     {
         private PlotModel model;
 
@@ -20,10 +21,33 @@ namespace OxyPlot.WindowsForms
             get { return model; }
             set
             {
+                if (model == value)
+                    return;
+                if (model != null)
+                    ((IPlotModel)model).AttachPlotView(null);
                 model = value;
+                if (model != null)
+                    ((IPlotModel)model).AttachPlotView(this);
                 Invalidate();
             }
         }
+
+        public void InvalidatePlot(bool updateData = true)
+        {
+            Invalidate();
+        }
+
+        // Nothing here tracks, zooms or copies: the program shows its graphs disabled.
+        PlotModel IPlotView.ActualModel => model;
+        Model IView.ActualModel => model;
+        IController IView.ActualController => null;
+        OxyRect IView.ClientArea => new OxyRect(0, 0, ClientSize.Width, ClientSize.Height);
+        void IPlotView.HideTracker() { }
+        void IPlotView.ShowTracker(TrackerHitResult trackerHitResult) { }
+        void IPlotView.SetClipboardText(string text) { }
+        void IView.SetCursorType(CursorType cursorType) { }
+        void IView.HideZoomRectangle() { }
+        void IView.ShowZoomRectangle(OxyRect rectangle) { }
 
         // Mono raises MouseWheel with plain MouseEventArgs; the program's handler casts them to
         // HandledMouseEventArgs, as Windows gives them.
