@@ -1,6 +1,8 @@
+using Dalleno.Bulk;
 using Dalleno.Helpers.CSharp;
 using Dalleno.Helpers.S9a;
 using Dalleno.Helpers.WindowsForms;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -31,11 +33,42 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
 
             this.Controls.Add(AdapterResolver.Resolve<Control>(test.Bulk).SizeAuto(0));
 
-            if (GraphInstruments.Contains((string)test.Bulk["INSTRUMENT"]))
+            var graphHints = GraphInstruments.Contains((string)test.Bulk["INSTRUMENT"]) ? GraphHints(test.Bulk) : null;
+            if (graphHints != null)
             {
-                var graph = AdapterResolver.Resolve<Control>(test, new[] { "Graph", "Edit" });
+                var graph = AdapterResolver.Resolve<Control>(test, new[] { "Graph", "Edit" }.Concat(graphHints).ToList());
                 graph.Size = new System.Drawing.Size(600, 400);
                 this.Controls.Add(graph);
+            }
+        }
+
+        /// <summary>
+        /// The hints the report's graphs are made with (S9aReportTestDocumentObject): for MAIN and
+        /// PR_F the generators whose values differ between the records and the quantity that
+        /// differs, and no graph when none does; for RAMP the ramped quantity and "U" when a
+        /// voltage ramps; for IMPE every mode and fault type, so that one graph shows them all.
+        /// </summary>
+        private static IList<string> GraphHints(BulkItem test)
+        {
+            switch ((string)test["INSTRUMENT"])
+            {
+                case "MAIN":
+                case "PR_F":
+                    var records = test["RESULT"].All("RECORD");
+                    if (!records.All(record => record.Exists("GENERATORS")))
+                        return null;
+                    var varied = (from quantity in new[] { "AMPLITUDE", "PHASE", "FREQUENCY" }
+                                  from generators in records.SelectMany(record => record["GENERATORS"]).GroupBy(generator => generator["NAME"].Value)
+                                  where generators.Select(generator => generator[quantity].Value).Distinct().Count() > 1
+                                  select new { Quantity = quantity, Name = generators.Key }).ToList();
+                    return varied.Any() ? varied.Select(v => v.Name).Concat(varied.Select(v => v.Quantity)).Distinct().ToList() : null;
+                case "RAMP":
+                    var ramps = test["SETTINGS"]["STATE", 0]["GENERATORS"].SelectMany(generator => generator.Where(item => item.Name.EndsWith("_RAMP")).Select(item => new { Quantity = item.Name.Replace("_RAMP", ""), Name = generator["NAME"].Value })).ToList();
+                    return ramps.Select(ramp => ramp.Quantity).Concat(ramps.Where(ramp => ramp.Name.Contains("U")).Select(ramp => "U")).Distinct().ToList();
+                case "IMPE":
+                    return S9aMeta.ImpedanceModeList.Concat(S9aMeta.ImpedanceFaultTypeList).ToList();
+                default:
+                    return new string[0];
             }
         }
     }
