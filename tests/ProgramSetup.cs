@@ -1,4 +1,3 @@
-using System.Windows.Forms;
 using Dalleno.Adapters.Bulk.IO;
 using Dalleno.Adapters.Bulk.MigraDoc;
 using Dalleno.Adapters.Bulk.WindowsForms;
@@ -19,11 +18,14 @@ using Dalleno.Helpers.MigraDoc;
 using Dalleno.ZalriRia.Dependencies.Dalleno.Helpers.MigraDoc;
 using PdfSharpCore.Fonts;
 
+// The adapter registry is one static list and WinForms wants one thread at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ZalriRia.Tests
 {
     /// <summary>
-    /// What Program.Main sets up before its window opens: the adapters, the PDF styles, fonts and
-    /// image reader. Runs once per test run.
+    /// The start-up Program.Main does before its window opens: the adapters, the PDF styles and
+    /// fonts, and the image source. Done once per test run.
     /// </summary>
     public static class ProgramSetup
     {
