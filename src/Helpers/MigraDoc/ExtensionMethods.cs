@@ -4,7 +4,9 @@ using MigraDocCore.DocumentObjectModel.Shapes;
 using MigraDocCore.DocumentObjectModel.Shapes.Charts;
 using MigraDocCore.DocumentObjectModel.Tables;
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using PdfSharpCore.Drawing;
 
 namespace Dalleno.Helpers.MigraDoc {
@@ -61,7 +63,35 @@ namespace Dalleno.Helpers.MigraDoc {
 					document.Sections.Add( thisDocumentObject.ToSection() );
 
 					return document;
-				} );
+				} ).ResetCachedTableParents();
+
+		/// <summary>
+		/// MigraDocCore's Clone keeps the cached Table, Row and Column of cells, rows and columns,
+		/// so a copied table would be laid out with the original's unprepared widths and paddings.
+		/// Clearing them makes each part look its own up again.
+		/// </summary>
+		private static T ResetCachedTableParents<T>( this T thisDocumentObject ) where T : DocumentObject {
+			foreach(var type in new[] { typeof( Cell ), typeof( Cells ), typeof( Row ), typeof( Column ) })
+				if(type.IsInstanceOfType( thisDocumentObject ))
+					foreach(var name in new[] { "table", "row", "clm" })
+						type.GetField( name, BindingFlags.NonPublic | BindingFlags.Instance )?.SetValue( thisDocumentObject, null );
+
+			IEnumerable<DocumentObject> children = CSharp.SwitchType<IEnumerable<DocumentObject>>.On( (DocumentObject)thisDocumentObject )
+				.Case<DocumentObjectCollection>( collection => collection.Cast<DocumentObject>() )
+				.Case<Document>( document => new[] { document.Sections } )
+				.Case<Section>( section => new DocumentObject[] { section.Elements,
+					section.Headers.Primary, section.Headers.FirstPage, section.Headers.EvenPage,
+					section.Footers.Primary, section.Footers.FirstPage, section.Footers.EvenPage } )
+				.Case<HeaderFooter>( headerFooter => new[] { headerFooter.Elements } )
+				.Case<Table>( table => new DocumentObject[] { table.Columns, table.Rows } )
+				.Case<Row>( row => new[] { row.Cells } )
+				.Case<Cell>( cell => new[] { cell.Elements } )
+				.Case<TextFrame>( textFrame => new[] { textFrame.Elements } )
+				.Default( () => new DocumentObject[0] );
+			foreach(var child in children) child.ResetCachedTableParents();
+
+			return thisDocumentObject;
+		}
 
 		public static Section ToSection( this DocumentObject thisDocumentObject ) =>
 			CSharp.SwitchType<Section>.On( thisDocumentObject )
