@@ -41,13 +41,18 @@ namespace Dalleno.Helpers.MigraDoc {
 
 	/// <summary>
 	/// A bordered table of text: a bold header row, then the rows; cells that start with a number
-	/// are right-aligned.
+	/// are right-aligned. The columns share the width of a default page's body equally (callers
+	/// narrow or widen it by column count); the paddings are set, so WidthAuto counts them.
 	/// </summary>
 	public class StaticTable : Table {
 		public StaticTable( IEnumerable<string> headers, IEnumerable<IEnumerable<string>> rows ) {
 			Borders.Width = 0.5;
+			LeftPadding = Unit.FromMillimeter( 1.2 );
+			RightPadding = Unit.FromMillimeter( 1.2 );
 
+			var setup = new Document().DefaultPageSetup;
 			foreach(var header in headers) AddColumn();
+			this.SetWidth( setup.PageWidth - setup.LeftMargin - setup.RightMargin );
 			// Without columns, rows cannot be created, so the row data is ignored.
 			if(Columns.Count == 0) return;
 
