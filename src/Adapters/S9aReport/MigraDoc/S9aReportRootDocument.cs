@@ -321,8 +321,10 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                 else
                 {
                     // Without repeating, only the first page gets the header, but the top margin
-                    // still grows on every page.
+                    // still grows on every page. The first-page header is used only when the
+                    // section asks for a different first page.
                     document.Sections[0].Headers.FirstPage.Add(headerTable);
+                    document.Sections[0].PageSetup.DifferentFirstPageHeaderFooter = true;
                     document.DefaultPageSetup.TopMargin += headerTable.Rows.Height;
                 }
 
@@ -352,6 +354,9 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                 sect.Headers.Primary.Add(primaryHeaderTable.Clone());
                 sect.Headers.EvenPage.Add(primaryHeaderTable.Clone());
                 sect.Headers.FirstPage.Add(primaryHeaderTable.Clone());
+                // A header shown once stands above the spacer on the first page only, so there the
+                // spacer is shorter by the header's height.
+                if (root.ShowHeader && !root.ShowHeaderOnAllPages) ((Table)sect.Headers.FirstPage.Elements.LastObject).Rows[0].Height -= headerTable.Rows.Height;
             }
 
             //Creating Footers
@@ -417,6 +422,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                 // A footer shown once is placed on the first page of an added trailing section, so
                 // it appears after the report body.
                 Section paginationSection = new Section();
+                paginationSection.PageSetup.DifferentFirstPageHeaderFooter = true;
                 paginationSection.Footers.FirstPage.Add(footerTable);
                 document.Sections.Add(paginationSection);
             }
