@@ -482,8 +482,8 @@ namespace Dalleno.Helpers.S9a
                 if (r.Headers.Contains("BO"))
                     r.Cells.Remove("BO");
                 table.Add(r);
-                // delay is not reset between iterations. Once set, every later pass through this
-                // loop also appends an Off Delay row.
+                // The Off Delay row follows the state that has the OFF_DELAY; delay is reset so
+                // that a later state does not repeat it.
                 if (delay != "")
                 {
                     TableRow r2 = r.Clone();
@@ -491,6 +491,7 @@ namespace Dalleno.Helpers.S9a
                     r2.Set("MAX_DURATION", delay);
                     r2.Set("NAME", names[2]);
                     table.Add(r2);
+                    delay = "";
                 }
             }
             List<string> nametemp = GetColumn(table, "NAME");
