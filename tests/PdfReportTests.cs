@@ -123,8 +123,10 @@ namespace ZalriRia.Tests
             var pages = Save(root).Pages;
 
             Assert.Equal(footerOnAllPages ? 2 : 3, pages.Count);
-            Assert.Equal(new[] { true, headerOnAllPages }, pages.Take(2).Select(page => page.Take(3).SequenceEqual(new[] {
-                "Dalleno Sweden AB", "Test equipment: Lanledex 900 Test file created: " + Shown(14, 8, 12), "Order 4711" })));
+            Assert.Equal(new[] { "Dalleno Sweden AB", "Test equipment: Lanledex 900 Test file created: " + Shown(14, 8, 12), "Order 4711" }, pages[0].Take(3));
+            // The footer shown once has a page of its own, a new section that starts with the
+            // first-page header.
+            Assert.Equal(headerOnAllPages ? new[] { true, true } : new[] { true, false, true }, pages.Select(page => page.Contains("Dalleno Sweden AB")));
             Assert.Equal(new[] { 1, 2 }.Select(number => number + " ( " + pages.Count + " )"),
                 pages.Take(2).Select(page => page.Single(line => line.EndsWith(" )"))));
             Assert.Equal(pages.Select((page, index) => footerOnAllPages || index == pages.Count - 1),

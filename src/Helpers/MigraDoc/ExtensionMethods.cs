@@ -1,5 +1,6 @@
 using Dalleno.Helpers;
 using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Internals;
 using MigraDocCore.DocumentObjectModel.Shapes;
 using MigraDocCore.DocumentObjectModel.Shapes.Charts;
 using MigraDocCore.DocumentObjectModel.Tables;
@@ -76,18 +77,20 @@ namespace Dalleno.Helpers.MigraDoc {
 					foreach(var name in new[] { "table", "row", "clm" })
 						type.GetField( name, BindingFlags.NonPublic | BindingFlags.Instance )?.SetValue( thisDocumentObject, null );
 
-			IEnumerable<DocumentObject> children = CSharp.SwitchType<IEnumerable<DocumentObject>>.On( (DocumentObject)thisDocumentObject )
-				.Case<DocumentObjectCollection>( collection => collection.Cast<DocumentObject>() )
-				.Case<Document>( document => new[] { document.Sections } )
-				.Case<Section>( section => new DocumentObject[] { section.Elements,
-					section.Headers.Primary, section.Headers.FirstPage, section.Headers.EvenPage,
-					section.Footers.Primary, section.Footers.FirstPage, section.Footers.EvenPage } )
-				.Case<HeaderFooter>( headerFooter => new[] { headerFooter.Elements } )
-				.Case<Table>( table => new DocumentObject[] { table.Columns, table.Rows } )
-				.Case<Row>( row => new[] { row.Cells } )
-				.Case<Cell>( cell => new[] { cell.Elements } )
-				.Case<TextFrame>( textFrame => new[] { textFrame.Elements } )
-				.Default( () => new DocumentObject[0] );
+			// Children are read with GetNull, so the walk creates no empty headers or footers (a
+			// section without them takes the previous section's).
+			IEnumerable<string> childNames = CSharp.SwitchType<IEnumerable<string>>.On( (DocumentObject)thisDocumentObject )
+				.Case<Document>( () => new[] { "Sections" } )
+				.Case<Section>( () => new[] { "Elements", "Headers", "Footers" } )
+				.Case<HeadersFooters>( () => new[] { "Primary", "FirstPage", "EvenPage" } )
+				.Case<Table>( () => new[] { "Columns", "Rows" } )
+				.Case<Row>( () => new[] { "Cells" } )
+				.Case<HeaderFooter>( () => new[] { "Elements" } )
+				.Case<Cell>( () => new[] { "Elements" } )
+				.Case<TextFrame>( () => new[] { "Elements" } )
+				.Default( () => new string[0] );
+			IEnumerable<DocumentObject> children = (thisDocumentObject as DocumentObjectCollection)?.Cast<DocumentObject>()
+				?? childNames.Select( name => thisDocumentObject.GetValue( name, GV.GetNull ) ).OfType<DocumentObject>();
 			foreach(var child in children) child.ResetCachedTableParents();
 
 			return thisDocumentObject;
