@@ -14,13 +14,15 @@ namespace ZalriRia.Tests
     /// <summary>
     /// A PDF read back with PdfSharpCore: each page's text as lines (the words on one baseline,
     /// left to right, decoded through the fonts' ToUnicode maps), the outline as paths
-    /// ("Title/Group/Test") and the pixel sizes ("400x100") of the distinct images.
+    /// ("Title/Group/Test"), the fonts (without their subset prefix) and the pixel sizes
+    /// ("400x100") of the distinct images.
     /// </summary>
     public class PdfReadBack
     {
         public List<List<string>> Pages { get; } = new List<List<string>>();
         public List<string> Bookmarks { get; } = new List<string>();
         public List<string> Images { get; }
+        public SortedSet<string> Fonts { get; } = new SortedSet<string>();
 
         public PdfReadBack(Stream pdf)
         {
@@ -32,6 +34,8 @@ namespace ZalriRia.Tests
             {
                 var resources = page.Elements.GetDictionary("/Resources");
                 var fonts = resources.Elements.GetDictionary("/Font");
+                foreach (var name in fonts.Elements.Keys)
+                    Fonts.Add(fonts.Elements.GetDictionary(name).Elements.GetName("/BaseFont").Substring(8));
                 var maps = fonts.Elements.Keys.ToDictionary(name => name.TrimStart('/'), name => ToUnicode(fonts.Elements.GetDictionary(name)));
                 var xObjects = resources.Elements.GetDictionary("/XObject");
                 if (xObjects != null)

@@ -63,6 +63,7 @@ namespace ZalriRia.Tests
             Assert.Contains(resultLine, lines);
             Assert.Contains("Settings", lines);
             Assert.Contains(settingsLine, lines);
+            Assert.Equal(new[] { "Liberation Sans", "Liberation Sans,Bold" }, pdf.Fonts);
             Assert.Equal(new[] { "400x100" }, pdf.Images.Where(image => image == "400x100"));
             Assert.Equal(graphs, pdf.Images.Count - 1);
         }
