@@ -1,10 +1,13 @@
 using Dalleno.Helpers;
 using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Internals;
 using MigraDocCore.DocumentObjectModel.Shapes;
 using MigraDocCore.DocumentObjectModel.Shapes.Charts;
 using MigraDocCore.DocumentObjectModel.Tables;
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using PdfSharpCore.Drawing;
 
 namespace Dalleno.Helpers.MigraDoc {
@@ -61,7 +64,37 @@ namespace Dalleno.Helpers.MigraDoc {
 					document.Sections.Add( thisDocumentObject.ToSection() );
 
 					return document;
-				} );
+				} ).ResetCachedTableParents();
+
+		/// <summary>
+		/// MigraDocCore's Clone keeps the cached Table, Row and Column of cells, rows and columns,
+		/// so a copied table would be laid out with the original's unprepared widths and paddings.
+		/// Clearing them makes each part look its own up again.
+		/// </summary>
+		private static T ResetCachedTableParents<T>( this T thisDocumentObject ) where T : DocumentObject {
+			foreach(var type in new[] { typeof( Cell ), typeof( Cells ), typeof( Row ), typeof( Column ) })
+				if(type.IsInstanceOfType( thisDocumentObject ))
+					foreach(var name in new[] { "table", "row", "clm" })
+						type.GetField( name, BindingFlags.NonPublic | BindingFlags.Instance )?.SetValue( thisDocumentObject, null );
+
+			// Children are read with GetNull, so the walk creates no empty headers or footers (a
+			// section without them takes the previous section's).
+			IEnumerable<string> childNames = CSharp.SwitchType<IEnumerable<string>>.On( (DocumentObject)thisDocumentObject )
+				.Case<Document>( () => new[] { "Sections" } )
+				.Case<Section>( () => new[] { "Elements", "Headers", "Footers" } )
+				.Case<HeadersFooters>( () => new[] { "Primary", "FirstPage", "EvenPage" } )
+				.Case<Table>( () => new[] { "Columns", "Rows" } )
+				.Case<Row>( () => new[] { "Cells" } )
+				.Case<HeaderFooter>( () => new[] { "Elements" } )
+				.Case<Cell>( () => new[] { "Elements" } )
+				.Case<TextFrame>( () => new[] { "Elements" } )
+				.Default( () => new string[0] );
+			IEnumerable<DocumentObject> children = (thisDocumentObject as DocumentObjectCollection)?.Cast<DocumentObject>()
+				?? childNames.Select( name => thisDocumentObject.GetValue( name, GV.GetNull ) ).OfType<DocumentObject>();
+			foreach(var child in children) child.ResetCachedTableParents();
+
+			return thisDocumentObject;
+		}
 
 		public static Section ToSection( this DocumentObject thisDocumentObject ) =>
 			CSharp.SwitchType<Section>.On( thisDocumentObject )
