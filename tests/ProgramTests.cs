@@ -21,8 +21,11 @@ namespace ZalriRia.Tests
         /// Runs the action, answering each modal dialog it opens (message boxes too) and
         /// returning the texts they showed.
         /// </summary>
-        public static List<string> AnsweringDialogs(Action action, DialogResult answer = DialogResult.OK)
+        public static List<string> AnsweringDialogs(Action action, params DialogResult[] answers)
         {
+            // Each dialog takes the next answer; the last one answers the rest (OK if none given).
+            var answer = DialogResult.OK;
+            var next = 0;
             var texts = new List<string>();
             var timer = new Timer { Interval = 200 };
             timer.Tick += (sender, args) =>
@@ -32,6 +35,7 @@ namespace ZalriRia.Tests
                     texts.Add(string.Join("\n", form.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
                         .Where(field => field.FieldType == typeof(string)).Select(field => (string)field.GetValue(form))
                         .Where(text => !string.IsNullOrEmpty(text)).Concat(new[] { form.Text })));
+                    if (next < answers.Length) answer = answers[next++];
                     form.DialogResult = answer;
                 }
             };
