@@ -39,6 +39,8 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
             var lblFilePath = new Label() { Text = (root.FilePath) }.FontSizeMult(1.5f).SizeAuto();
             lblFilePath.Margin = new Padding(0, 0, 0, 10);
             metaFieldsSecPanel.Controls.Add(lblFilePath, 0, 0);
+            // The header text box, built and bound above, takes the free row under the file name.
+            metaFieldsSecPanel.Controls.Add(txtReportHeader, 0, 1);
 
             // If CREATED does not parse with the invariant culture, the raw stored text is shown
             // unchanged instead of failing the panel.

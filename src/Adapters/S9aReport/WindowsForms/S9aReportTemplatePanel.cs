@@ -118,6 +118,9 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
 
             topControlPanel.Controls.Add(cbxshowheader, 0, 0);
             topControlPanel.Controls.Add(btnswitchcolumns, 1, 0);
+            // The "on all pages" boxes, built and bound above, take the free cells at the end of the
+            // rows of their show boxes.
+            topControlPanel.Controls.Add(cbxshowheaderonallpages, 2, 0);
             // The checkbox is read after the binding above, so the starting side of the logo
             // follows the root's ReverseHeaderLogo value. The logo and the header text box always
             // take the two opposite cells of row 1.
@@ -134,6 +137,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
             topControlPanel.Controls.Add(EditFields1Panel, 2, 1);
 
             bottomControlPanel.Controls.Add(cbxshowfooter, 0, 0);
+            bottomControlPanel.Controls.Add(cbxshowfooteronallpages, 2, 0);
             bottomControlPanel.Controls.Add(EditFields2Panel, 2, 1);
             // A blank label 45 pixels tall is used as a vertical gap between stacked sections.
             Label space1 = new Label() { Height = 45 };
@@ -172,6 +176,10 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
                     root.ShowFooterOnAllPages = Template.ShowFooterOnAllPages;
                     root.HeaderText = Template.HeaderText;
                     root.ReverseHeaderLogo = Template.ReverseHeaderLogo;
+                    // The logo and the header text box take the sides the template gives, as the
+                    // switch button places them.
+                    topControlPanel.SetColumn(logo, root.ReverseHeaderLogo ? 0 : 1);
+                    topControlPanel.SetColumn(tbxheader, root.ReverseHeaderLogo ? 1 : 0);
                     root.HeaderText1 = Template.HeaderText1;
                     root.HeaderText2 = Template.HeaderText2;
                     root.FooterText1 = Template.FooterText1;
