@@ -217,6 +217,7 @@ namespace ZalriRia.Tests
             Click(panel, "Save_Template");
             ChoosingFile(other, () => Click(panel, "Save_Template_As"));
             var opened = (S9aReportRoot)new S9aReportJsonFormatter { Context = new System.Runtime.Serialization.StreamingContext(System.Runtime.Serialization.StreamingContextStates.All, root.Bulk) }.Deserialize();
+            File.Delete(Path.Combine(TestData.ConfigFolder, "ZalriRia", "template.s9t"));
             Assert.Equal("Saved", opened.HeaderText);
             Assert.Equal(new[] { "Approved by:", "Date: ", "Stamp" }, opened.FooterText2);
 
