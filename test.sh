@@ -7,7 +7,7 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 log=$(mktemp)
 status=0
-xvfb-run -a -s "-screen 0 1280x900x24" dotnet test tests/ZalriRia.Tests.csproj 2>&1 | tee "$log" || status=$?
+timeout 30m xvfb-run -a -s "-screen 0 1280x900x24" dotnet test tests/ZalriRia.Tests.csproj 2>&1 | tee "$log" || status=$?
 summary=$(grep -Eo 'Failed: +[0-9]+, Passed: +[0-9]+' "$log" | tail -n 1 || true)
 rm -f "$log"
 if [ -n "$summary" ]; then

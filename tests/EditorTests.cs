@@ -151,8 +151,12 @@ namespace ZalriRia.Tests
             Directory.CreateDirectory(folder);
             var path = Path.Combine(folder, "report.s9r1");
 
+            // Opening a file makes the template's folder (the report formatter creates it).
+            Directory.CreateDirectory(Path.Combine(TestData.ConfigFolder, "ZalriRia"));
+            var saved = false;
             using (var form = Opened(root))
-                Assert.True((bool)typeof(S9aReportRootForm).GetMethod("ProcessSaveAs", Private).Invoke(form, new object[] { path }));
+                Assert.Empty(ProgramTests.AnsweringDialogs(() => saved = (bool)typeof(S9aReportRootForm).GetMethod("ProcessSaveAs", Private).Invoke(form, new object[] { path })));
+            Assert.True(saved);
 
             Assert.False(root.IsDirty || root.Bulk.IsDirty);
             Assert.Equal(TestData.Write(root.Bulk), TestData.Write(TestData.Parse(File.ReadAllText(path))));
