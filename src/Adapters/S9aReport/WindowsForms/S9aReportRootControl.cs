@@ -321,12 +321,22 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
         CheckBoxes = true;
         bool mouseIsDown = false;
 
+        // Mono selects a clicked node on mouse up, between MouseDown and MouseUp, and a drag never
+        // gets there; so the mouse counts as down from the start of a drag to the next click, and
+        // the dragged node is selected first, as Windows does on mouse down, unless it is part of
+        // the selection. MouseUp's Ctrl+click unselect is for a node selected before the click.
+        bool clickedSelectedNode = false;
         MouseDown += (sender, args) =>
         {
-          // Mono selects on mouse up; the node is selected here, before the mouse counts as down,
-          // as Windows does on mouse down, so a click replaces the selection and a drag moves it.
           mouseIsDown = false;
-          SelectedNode = GetNodeAt(args.Location) ?? SelectedNode;
+          clickedSelectedNode = GetNodeAt(args.Location) == SelectedNode;
+        };
+        ItemDrag += (sender, args) =>
+        {
+          if (!selectedNodes.Contains((TreeNode)args.Item))
+          {
+            SelectedNode = (TreeNode)args.Item;
+          }
           mouseIsDown = true;
         };
 
@@ -602,7 +612,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
             BeginInvoke((MethodInvoker)(() => node.Checked = true));
           }
           mouseIsDown = false;
-          if (node == SelectedNode && Control.ModifierKeys.HasFlag(Keys.Control))
+          if (node == SelectedNode && clickedSelectedNode && Control.ModifierKeys.HasFlag(Keys.Control))
           {
             if (selectedNodes.Contains(node))
             {
