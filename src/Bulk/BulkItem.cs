@@ -13,7 +13,7 @@ namespace Dalleno.Bulk
 	/// An item of the bulk format: a named section of child items or a named data value. A
 	/// section is the list of its children.
 	/// </summary>
-	public abstract class BulkItem : IList<BulkItem>, IIsDirty
+	public abstract class BulkItem : IsDirtyItem, IList<BulkItem>
 	{
 		public const string RegexStringName = "[A-Za-z0-9_]+";
 		public const string RegexStringValueQuoted = "[^\"]*";
@@ -175,26 +175,6 @@ namespace Dalleno.Bulk
 		public IEnumerator<BulkItem> GetEnumerator() { return ItemList.GetEnumerator(); }
 
 		IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
-		#endregion
-
-		#region IIsDirty
-		public event PropertyChangedEventHandler PropertyChanged;
-
-		protected virtual void OnPropertyChanged(PropertyChangedEventArgs args)
-		{
-			PropertyChanged?.Invoke(this, args);
-		}
-
-		public bool IsDirty
-		{
-			get { return IIsDirtyImpl.IsDirtyGet(this); }
-			set { IIsDirtyImpl.IsDirtySet(this, value); }
-		}
-
-		public void PropertyChangedSuspend(string propertyName, Action action)
-		{
-			INotifyPropertyChangedSuspendableImpl.PropertyChangedSuspend(this, propertyName, action);
-		}
 		#endregion
 	}
 }

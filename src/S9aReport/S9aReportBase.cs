@@ -1,5 +1,3 @@
-using System;
-using System.ComponentModel;
 using Dalleno.Helpers.CSharp;
 
 namespace Dalleno.S9aReport
@@ -7,24 +5,7 @@ namespace Dalleno.S9aReport
 	/// <summary>
 	/// Base of the report model: change notification and the dirty flag.
 	/// </summary>
-	public abstract class S9aReportItem : IIsDirty
+	public abstract class S9aReportItem : IsDirtyItem
 	{
-		public event PropertyChangedEventHandler PropertyChanged;
-
-		protected virtual void OnPropertyChanged(PropertyChangedEventArgs args)
-		{
-			PropertyChanged?.Invoke(this, args);
-		}
-
-		public bool IsDirty
-		{
-			get { return IIsDirtyImpl.IsDirtyGet(this); }
-			set { IIsDirtyImpl.IsDirtySet(this, value); }
-		}
-
-		public void PropertyChangedSuspend(string propertyName, Action action)
-		{
-			INotifyPropertyChangedSuspendableImpl.PropertyChangedSuspend(this, propertyName, action);
-		}
 	}
 }
