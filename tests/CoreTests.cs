@@ -138,6 +138,33 @@ namespace ZalriRia.Tests
             Assert.False(read.IsDirty);
         }
 
+        [Fact]
+        public void ReportSettingsWithoutTheOptionalKeysReloadWithTheirDefaults()
+        {
+            var bulk = TestData.Opened(TestData.MainTest);
+            var root = new S9aReportRoot(bulk);
+            root.GroupList[0].PageBreak = true;
+            root.GroupList[0].TestList[0].PageBreak = true;
+            var report = new MemoryStream();
+            new S9aReportJsonFormatter().Serialize(report, root);
+            var json = Newtonsoft.Json.Linq.JObject.Parse(System.Text.Encoding.UTF8.GetString(report.ToArray()));
+            foreach (var property in json.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>().Where(property => property.Name == "PageBreak" || property.Name == "IncludeReference").ToList())
+                property.Remove();
+            var templatePath = Path.Combine(TestData.ConfigFolder, "ZalriRia", "template.s9t");
+            Directory.CreateDirectory(Path.GetDirectoryName(templatePath));
+            using (var template = new FileStream(templatePath, FileMode.Create))
+                new S9aReportJsonFormatter().SerializeTemplate(template, root);
+
+            var formatter = new S9aReportJsonFormatter { Context = new StreamingContext(StreamingContextStates.All, bulk) };
+            var read = (S9aReportRoot)formatter.Deserialize(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(json.ToString())));
+
+            Assert.False(read.GroupList[0].PageBreak);
+            Assert.False(read.GroupList[0].TestList[0].PageBreak);
+            Assert.False(read.GroupList[0].TestList[0].IncludeReference);
+            json["GroupList"][0]["TestList"][0]["Id"] = "9";
+            Assert.Throws<NotSupportedException>(() => formatter.Deserialize(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(json.ToString()))).ToString());
+        }
+
         private class Source { }
         private class Middle { }
         private class Wanted { public string Route; }
