@@ -54,6 +54,9 @@ namespace ZalriRia.Tests
         /// <summary>Runs the action, answering each file dialog it opens with the path.</summary>
         static void ChoosingFile(string path, Action action)
         {
+            // Mono's file dialog opens in its last folder, else the desktop, and stops on a message
+            // that cannot be answered from here when that folder is missing.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
             var timer = new Timer { Interval = 200 };
             timer.Tick += (sender, args) =>
             {
