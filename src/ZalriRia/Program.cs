@@ -42,6 +42,40 @@ namespace Dalleno.ZalriRia
 
             // All adapters must be registered before anything below resolves through
             // AdapterResolver, including the help control and the root form.
+            RegisterAdapters();
+
+            // The language files are read from the application folder, using the language saved in
+            // the user settings.
+            var localizer =
+                new Localization.LngLocalizer(AppDomain.CurrentDomain.BaseDirectory,
+                    AppDomain.CurrentDomain.BaseDirectory)
+                {
+                    Language = Settings.Default.Language
+                };
+            // Localization is set before any form is built so labels are created already
+            // translated.
+            S9aPrettify.Localize(localizer);
+            S9aReportRootControl.Localize(localizer);
+
+            SetUpReports();
+
+            // The first command-line argument, if present, is the report file to open; otherwise
+            // the path is null.
+            var path = args.FirstOrDefault();
+
+            var applicationTitle = localizer.GetText("APPLICATION_TITLE", "ZalriRia");
+            var icon = Resources.zalriria_udk_icon;
+            var helpControl = AdapterResolver.Resolve<Control>(Resources.ZalriRiaLogo);
+            
+            
+            // File type associations are checked at every start, before the main window opens.
+            FileAssociations.EnsureAssociationsSet();
+
+            Application.Run(new S9aReportRootForm(path, localizer, applicationTitle, icon, helpControl));
+        }
+
+        internal static void RegisterAdapters()
+        {
             DrawingWindowsFormsAdapter.Register();
             DrawingMigraDocAdapter.Register();
             DrawingIOAdapter.Register();
@@ -63,20 +97,13 @@ namespace Dalleno.ZalriRia
 
             MigraDocStreamAdapter.Register();
             StreamMigraDocAdapter.Register();
+        }
 
-            // The language files are read from the application folder, using the language saved in
-            // the user settings.
-            var localizer =
-                new Localization.LngLocalizer(AppDomain.CurrentDomain.BaseDirectory,
-                    AppDomain.CurrentDomain.BaseDirectory)
-                {
-                    Language = Settings.Default.Language
-                };
-            // Localization is set before any form is built so labels are created already
-            // translated.
-            S9aPrettify.Localize(localizer);
-            S9aReportRootControl.Localize(localizer);
-
+        /// <summary>
+        /// The report's styles, the fonts and the image reader that the PDF needs.
+        /// </summary>
+        internal static void SetUpReports()
+        {
             GlobalStyles.SizeHeadingsExponential(highestMult: 36.0);
             GlobalStyles.BoldHeadings();
 
@@ -87,20 +114,6 @@ namespace Dalleno.ZalriRia
             // Report images are read through ImageSharp.
             MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.ImageSourceImpl =
                 new PdfSharpCore.Utils.ImageSharpImageSource<SixLabors.ImageSharp.PixelFormats.Rgba32>();
-
-            // The first command-line argument, if present, is the report file to open; otherwise
-            // the path is null.
-            var path = args.FirstOrDefault();
-
-            var applicationTitle = localizer.GetText("APPLICATION_TITLE", "ZalriRia");
-            var icon = Resources.zalriria_udk_icon;
-            var helpControl = AdapterResolver.Resolve<Control>(Resources.ZalriRiaLogo);
-            
-            
-            // File type associations are checked at every start, before the main window opens.
-            FileAssociations.EnsureAssociationsSet();
-
-            Application.Run(new S9aReportRootForm(path, localizer, applicationTitle, icon, helpControl));
         }
     }
 }
