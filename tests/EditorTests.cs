@@ -33,6 +33,17 @@ namespace ZalriRia.Tests
             return new S9aReportRoot(TestData.Opened(Test("1", "A"), Test("2", "B"), Test("3", "C")));
         }
 
+        /// <summary>NewRoot with C moved into a second group.</summary>
+        static S9aReportRoot NewRootWithSecondGroup()
+        {
+            var root = NewRoot();
+            root.GroupList.Add(new S9aReportGroup("Second", true, true));
+            var test = root.GroupList[0].TestList[2];
+            root.GroupList[0].TestList.Remove(test);
+            root.GroupList[1].TestList.Add(test);
+            return root;
+        }
+
         static S9aReportRootForm Opened(S9aReportRoot root)
         {
             var form = ProgramTests.NewForm(null);
@@ -122,31 +133,29 @@ namespace ZalriRia.Tests
         [Fact]
         public void PreviewShowsTheReportAndInspectSelectsTheBookmarkedTest()
         {
-            using (var form = Opened(NewRoot()))
+            // The bookmarked test is in the second group: the search goes past the first.
+            using (var form = Opened(NewRootWithSecondGroup()))
             {
                 var buttons = Descendants(form).OfType<Button>().ToList();
                 buttons.Single(button => button.Text == "Preview").PerformClick();
 
                 var viewer = Find<PdfiumViewer.PdfViewer>(form);
                 var bookmarks = Descendants(viewer).OfType<System.Windows.Forms.TreeView>().Single(view => view.GetType().Name == "NativeTreeView");
-                var testBookmark = bookmarks.Nodes[0].Nodes[0].Nodes[1];
-                Assert.Equal("B", testBookmark.Text);
+                var testBookmark = bookmarks.Nodes[0].Nodes[1].Nodes[0];
+                Assert.Equal("C", testBookmark.Text);
                 bookmarks.SelectedNode = testBookmark;
 
                 buttons.Single(button => button.Text == "Inspect / Edit").PerformClick();
-                Assert.Equal("B", Find<TreeView>(form).SelectedNode.Text);
+                Assert.Equal("C", Find<TreeView>(form).SelectedNode.Text);
+                Assert.Contains(Descendants(form), control => control is S9aReportTestPanel);
             }
         }
 
         [Fact]
         public void SaveAsWritesTheFileTheSettingsAndTheTemplateAndTheyReloadTheReport()
         {
-            var root = NewRoot();
-            root.GroupList.Add(new S9aReportGroup("Second", true, true));
-            var test = root.GroupList[0].TestList[2];
-            root.GroupList[0].TestList.Remove(test);
-            root.GroupList[1].TestList.Add(test);
-            test.Include = false;
+            var root = NewRootWithSecondGroup();
+            root.GroupList[1].TestList[0].Include = false;
             var folder = Path.Combine(TestData.ConfigFolder, "saved");
             Directory.CreateDirectory(folder);
             var path = Path.Combine(folder, "report.s9r1");

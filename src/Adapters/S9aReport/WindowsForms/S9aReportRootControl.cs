@@ -652,7 +652,11 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
 
           if (node.Nodes != null && node.Nodes.Count > 0 && node.Level < 2)
           {
-            return SelectViewNode(node.Nodes, treeView);
+            TreeNode foundNode = SelectViewNode(node.Nodes, treeView);
+            if (foundNode != null)
+            {
+              return foundNode;
+            }
           }
         }
 
