@@ -81,6 +81,23 @@ namespace ZalriRia.Tests
         }
 
         [Fact]
+        public void AxesAreMadeWithoutImpedanceModeHintsAndForAPrefaultShotThatChangesOnlyThePhase()
+        {
+            // No mode or fault-type hint takes them all, as the plot model does.
+            Assert.Equal("=1,4; =2,-5 | 0 legend | Cartesian LinearAxis@Bottom LinearAxis@Left",
+                Describe(AdapterResolver.Resolve<PlotModel>(Test(GraphData.Impedance), new[] { "Png" })));
+
+            var phaseOnly = GraphData.Test("2", "PR_F", GraphData.State("1000", GraphData.Generator("I1", "0.500")) + GraphData.State("5000", GraphData.Generator("I1", "2.000")),
+                GraphData.Record("300.0", "Trip", GraphData.Generator("I1", "2.000")) + GraphData.Record("200.0", "Trip", GraphData.Generator("I1", "2.000").Replace("PHASE = 0", "PHASE = 90")));
+            var model = Model(Graph(phaseOnly));
+            ((IPlotModel)model).Update(true);
+
+            Assert.Equal("I1=90,200 | 1 legend | XY LinearAxis@Bottom LinearAxis@Left", Describe(model));
+            Assert.InRange(90, model.Axes[0].ActualMinimum, model.Axes[0].ActualMaximum);
+            Assert.InRange(model.Axes[0].ActualMaximum - model.Axes[0].ActualMinimum, 1, 1000);
+        }
+
+        [Fact]
         public void AxesButtonSwitchesTheMainGraphBetweenLinearAndLogarithmic()
         {
             var graph = Graph(GraphData.Main);

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using Dalleno.Adapters;
+using Dalleno.Helpers.MigraDoc;
 using Dalleno.Helpers.S9a;
 using Dalleno.S9aReport;
 using Xunit;
@@ -178,6 +179,19 @@ namespace ZalriRia.Tests
             Assert.Equal(inHeader ? -2 : 1, pages[0].IndexOf(table[0]) - pages[0].IndexOf("Test report"));
             Assert.Equal(inHeader, pages[1].Contains(table[0]));
             Assert.DoesNotContain(reportLabels ? "Substation Bay" : "Plant Feeder", pages.SelectMany(page => page));
+        }
+
+        [Fact]
+        public void ParagraphSettersFormatTheTextTheyAreChainedWith()
+        {
+            // A paragraph that starts with plain text, as AddText leaves it.
+            var paragraph = new MigraDocCore.DocumentObjectModel.Paragraph();
+            paragraph.AddText("Trip: ");
+            paragraph.Bold().Italic().Text("4 A");
+
+            var formatted = Assert.Single(paragraph.Elements.OfType<MigraDocCore.DocumentObjectModel.FormattedText>());
+            Assert.True(formatted.Bold && formatted.Italic);
+            Assert.Equal("4 A", ((MigraDocCore.DocumentObjectModel.Text)formatted.Elements[0]).Content);
         }
 
         [Theory]

@@ -200,9 +200,11 @@ namespace Dalleno.Helpers.MigraDoc {
 							.Case( new bool[] { true, true }, () => XFontStyle.BoldItalic )
 							.Default() );
 					// A 1x1 point context is enough for measuring; nothing is drawn.
-					return XGraphics.CreateMeasureContext( new XSize( 1, 1 ), XGraphicsUnit.Point, XPageDirection.Downwards ).MeasureString( text.Content, d ).Width;
+					using(var measureContext = XGraphics.CreateMeasureContext( new XSize( 1, 1 ), XGraphicsUnit.Point, XPageDirection.Downwards ))
+						return measureContext.MeasureString( text.Content, d ).Width;
 				} )
-				.Case<Character>( character => new Text( string.Concat( Enumerable.Repeat( CSharp.SwitchValue<string>.On( character.Char, null )
+				// The stand-in text is measured in the character's own font.
+				.Case<Character>( character => new FormattedText { Font = character.AppliedFont().Clone() }.AddText( string.Concat( Enumerable.Repeat( CSharp.SwitchValue<string>.On( character.Char, null )
 					.Case( '\0', () => CSharp.SwitchValue<string>.On( character.SymbolName, null )
 						.Case( SymbolName.Blank, () => " " )
 						.Case( SymbolName.Em, () => "m" )
@@ -238,39 +240,39 @@ namespace Dalleno.Helpers.MigraDoc {
 			return thisParagraph;
 		}
 		public static Paragraph Alignment( this Paragraph thisParagraph, ParagraphAlignment alignment ) {
-			// Makes sure a FormattedText is first, so the other setters have something to act on.
-			if(thisParagraph.Elements.Count == 0 || thisParagraph.Elements[0] as FormattedText == null) thisParagraph.AddFormattedText();
+			// Makes sure there is a FormattedText, so the other setters have something to act on.
+			if(!thisParagraph.Elements.OfType<FormattedText>().Any()) thisParagraph.AddFormattedText();
 			thisParagraph.Format.Alignment = alignment;
 			return thisParagraph;
 		}
 		public static Paragraph Italic( this Paragraph thisParagraph, bool italic = true ) {
-			// Only the first element is changed when it is FormattedText; otherwise a new one is
-			// added at the end.
-			FormattedText formattedText = thisParagraph.Elements.Count == 0 ? null : thisParagraph.Elements[0] as FormattedText;
+			// The paragraph's first FormattedText is changed; only a paragraph without one gets a
+			// new one, added at the end.
+			FormattedText formattedText = thisParagraph.Elements.OfType<FormattedText>().FirstOrDefault();
 			if(formattedText == null) formattedText = thisParagraph.AddFormattedText();
 			formattedText.Italic = italic;
 			return thisParagraph;
 		}
 		public static Paragraph Bold( this Paragraph thisParagraph, bool bold = true ) {
-			FormattedText formattedText = thisParagraph.Elements.Count == 0 ? null : thisParagraph.Elements[0] as FormattedText;
+			FormattedText formattedText = thisParagraph.Elements.OfType<FormattedText>().FirstOrDefault();
 			if(formattedText == null) formattedText = thisParagraph.AddFormattedText();
 			formattedText.Bold = bold;
 			return thisParagraph;
 		}
 		public static Paragraph Underline( this Paragraph thisParagraph, Underline underline ) {
-			FormattedText formattedText = thisParagraph.Elements.Count == 0 ? null : thisParagraph.Elements[0] as FormattedText;
+			FormattedText formattedText = thisParagraph.Elements.OfType<FormattedText>().FirstOrDefault();
 			if(formattedText == null) formattedText = thisParagraph.AddFormattedText();
 			formattedText.Underline = underline;
 			return thisParagraph;
 		}
 		public static Paragraph Color( this Paragraph thisParagraph, global::MigraDocCore.DocumentObjectModel.Color color ) {
-			FormattedText formattedText = thisParagraph.Elements.Count == 0 ? null : thisParagraph.Elements[0] as FormattedText;
+			FormattedText formattedText = thisParagraph.Elements.OfType<FormattedText>().FirstOrDefault();
 			if(formattedText == null) formattedText = thisParagraph.AddFormattedText();
 			formattedText.Color = color;
 			return thisParagraph;
 		}
 		public static Paragraph Text( this Paragraph thisParagraph, string text ) {
-			FormattedText formattedText = thisParagraph.Elements.Count == 0 ? null : thisParagraph.Elements[0] as FormattedText;
+			FormattedText formattedText = thisParagraph.Elements.OfType<FormattedText>().FirstOrDefault();
 			if(formattedText == null) formattedText = thisParagraph.AddFormattedText();
 			// Replaces the existing text rather than appending to it.
 			formattedText.Elements.Clear();

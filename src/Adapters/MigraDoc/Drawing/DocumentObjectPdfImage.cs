@@ -85,7 +85,10 @@ namespace Dalleno.Adapters.MigraDoc.Drawing
                 resultBitmapGraphics.DrawImage(bitmap, left + 1, currentTop + 1);
 
                 currentTop += 1 + bitmap.Height + 1 + gapVerticalSize;
+                // The page is copied into the result, so its own bitmap is released.
+                bitmap.Dispose();
             }
+            resultBitmapGraphics.Dispose();
 
             return resultBitmap;
         }

@@ -28,7 +28,8 @@ namespace Dalleno.Adapters.OxyPlot.IO
     public static void Register()
     {
       // Each exporter is looked up by the hint pair "Graph" plus a format; the graph control asks
-      // for "Png" and "Svg".
+      // for "Png" and "Svg". "Png" is served by the image adapters, a plot to an Image ("Graph")
+      // and an Image to a stream ("Png").
       AdapterResolver.Register<PlotModel, Stream>((plotModel) => new PlotModelGraphPdfStream(plotModel),
         new[] { "Graph", "Pdf" });
       AdapterResolver.Register<PlotModel, Stream>((plotModel) => new PlotModelGraphSvgStream(plotModel),

@@ -183,9 +183,9 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                 if (root.LogoLocation == "")
                 {
                     //Lanledex Logo
-                    var image = Dalleno.ZalriRia.Properties.Resources.ZalriRiaLogo;
+                    using var image = Dalleno.ZalriRia.Properties.Resources.ZalriRiaLogo;
 
-                    var ms = new MemoryStream();
+                    using var ms = new MemoryStream();
                     image.Save(ms, image.RawFormat);
                     byte[] imageBytes = ms.ToArray();
 

@@ -381,9 +381,10 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
             string selectedAxesKey = S9aMeta.ImpedanceAxisList.Intersect(hintList).FirstOrDefault() ?? S9aMeta.ImpedanceAxisList.First();
 
             // Each entry must be both in the mode hints and have a FAULTTYPE in the fault-type
-            // hints to be used for the range.
-            List<string> modeHintList = (S9aMeta.ImpedanceModeList.Intersect(hintList).DefaultIfEmpty() ?? S9aMeta.ImpedanceModeList).ToList();
-            List<string> faultTypeHintList = (S9aMeta.ImpedanceFaultTypeList.Intersect(hintList).DefaultIfEmpty() ?? S9aMeta.ImpedanceFaultTypeList).ToList();
+            // hints to be used for the range. Hints that name no mode (or no fault type) take
+            // them all, as the plot model does.
+            List<string> modeHintList = (S9aMeta.ImpedanceModeList.Intersect(hintList).Any() ? S9aMeta.ImpedanceModeList.Intersect(hintList) : S9aMeta.ImpedanceModeList).ToList();
+            List<string> faultTypeHintList = (S9aMeta.ImpedanceFaultTypeList.Intersect(hintList).Any() ? S9aMeta.ImpedanceFaultTypeList.Intersect(hintList) : S9aMeta.ImpedanceFaultTypeList).ToList();
             #endregion Input list creation
 
             #region Axes Unit Scale
@@ -491,8 +492,8 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
             #region Input list creation
             string selectedAxesKey = S9aMeta.ImpedanceAxisList.Intersect(hintList).FirstOrDefault() ?? S9aMeta.ImpedanceAxisList.First();
 
-            List<string> modeHintList = (S9aMeta.ImpedanceModeList.Intersect(hintList).DefaultIfEmpty() ?? S9aMeta.ImpedanceModeList).ToList();
-            List<string> faultTypeHintList = (S9aMeta.ImpedanceFaultTypeList.Intersect(hintList).DefaultIfEmpty() ?? S9aMeta.ImpedanceFaultTypeList).ToList();
+            List<string> modeHintList = (S9aMeta.ImpedanceModeList.Intersect(hintList).Any() ? S9aMeta.ImpedanceModeList.Intersect(hintList) : S9aMeta.ImpedanceModeList).ToList();
+            List<string> faultTypeHintList = (S9aMeta.ImpedanceFaultTypeList.Intersect(hintList).Any() ? S9aMeta.ImpedanceFaultTypeList.Intersect(hintList) : S9aMeta.ImpedanceFaultTypeList).ToList();
             #endregion Input list creation
 
             var bulkTest = test.Bulk;
@@ -579,11 +580,12 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
                 }
                 i++;
             }
-            string isChosenType = "";
+            string isChosenType = "AMPLITUDE";
             double chosenMax = 0, chosenMin = Double.MaxValue;
             // For each generator, the amplitude is checked first and the frequency only if the
             // amplitude is unchanged. minValueSum and maxX/maxY track that generator's range.
-            // Generators whose values never change do not affect chosenMin or chosenMax.
+            // Generators whose values never change do not affect chosenMin or chosenMax; when
+            // none changes (only the phase does), the value axis keeps OxyPlot's own range.
             for (int j = 0; j < axCount; j++)
             {
                 bool areAllValuesSame = true;
@@ -682,7 +684,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
             }
 
 
-            valueAxis.Zoom(minValue, maxValue);
+            if (chosenMin <= chosenMax) valueAxis.Zoom(minValue, maxValue);
             timeAxis.Zoom(timeOriginal, timeCenter + timeRange);
             #endregion Axis calibration
             #endregion Axes

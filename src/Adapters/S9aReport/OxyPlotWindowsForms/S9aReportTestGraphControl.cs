@@ -19,7 +19,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlotWindowsForms
             Controls.Add(AdapterResolver.Resolve<Control>(plotModel, hintList).SizeFill());
 
             // Picks the list of axis views by the report's INSTRUMENT value; an unknown value
-            // yields null, which fails at the Count check below.
+            // throws in Default(), as it already does in the plot model resolved above.
             var axesHintList = SwitchValue<IReadOnlyList<string>>.On((string)test.Bulk["INSTRUMENT"], null)
                 .Case("CT_M", () => S9aMeta.CtMagnetizationAxesList)
                 .Case("IMPE", () => S9aMeta.ImpedanceAxisList)

@@ -63,10 +63,12 @@ namespace Dalleno.Formatters.S9aReport.Json
                     // Context.Context must hold the BulkSection of the loaded data file; any other
                     // object makes this cast throw InvalidCastException, which the JsonException
                     // handler does not catch.
-                    var graph = DeserializeTemplate(JToken.ReadFrom(new JsonTextReader(textReader)), (BulkSection)Context.Context);
+                    var jsonReader = new JsonTextReader(textReader);
+                    var graph = DeserializeTemplate(JToken.ReadFrom(jsonReader), (BulkSection)Context.Context);
                     // Anything left after the first JSON value, such as a second object, makes the
-                    // file invalid rather than being silently ignored.
-                    if (!textReader.EndOfStream)
+                    // file invalid rather than being silently ignored. The JSON reader may already
+                    // hold it in its buffer, so it is asked first.
+                    if (jsonReader.Read() || !textReader.EndOfStream)
                     {
                         throw new SerializationException();
                     }
@@ -86,8 +88,9 @@ namespace Dalleno.Formatters.S9aReport.Json
             {
                 try
                 {
-                    var graph = DeserializeTemplate(JToken.ReadFrom(new JsonTextReader(textReader)), bulk);
-                    if (!textReader.EndOfStream)
+                    var jsonReader = new JsonTextReader(textReader);
+                    var graph = DeserializeTemplate(JToken.ReadFrom(jsonReader), bulk);
+                    if (jsonReader.Read() || !textReader.EndOfStream)
                     {
                         throw new SerializationException();
                     }
@@ -151,10 +154,11 @@ namespace Dalleno.Formatters.S9aReport.Json
 
                     // The report stream is read before the template file, and only the report
                     // stream is checked for trailing content.
-                    var graph = Deserialize<S9aReportRoot>(JToken.ReadFrom(new JsonTextReader(reader)), (BulkSection)Context.Context,
+                    var jsonReader = new JsonTextReader(reader);
+                    var graph = Deserialize<S9aReportRoot>(JToken.ReadFrom(jsonReader), (BulkSection)Context.Context,
                         JToken.ReadFrom(new JsonTextReader(textReader)));
 
-                    if (!reader.EndOfStream)
+                    if (jsonReader.Read() || !reader.EndOfStream)
                     {
                         throw new SerializationException();
                     }
