@@ -165,6 +165,45 @@ namespace ZalriRia.Tests
             Assert.Throws<NotSupportedException>(() => formatter.Deserialize(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(json.ToString()))).ToString());
         }
 
+        [Fact]
+        public void ANewLocalizerGivesTheDefaultTextsBeforeALanguageIsSet()
+        {
+            var localizer = new Localization.LngLocalizer(TestData.ConfigFolder, TestData.ConfigFolder);
+            var text = "Open";
+
+            localizer.SetText("OPEN", ref text);
+
+            Assert.Equal("Open", text);
+            Assert.Equal("Quit", localizer.GetText("QUIT", "Quit"));
+        }
+
+        private class Overloaded : System.ComponentModel.INotifyPropertyChanged
+        {
+            public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+            protected void OnPropertyChanged(string propertyName) { OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(propertyName)); }
+            protected void OnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs args) { PropertyChanged?.Invoke(this, args); }
+        }
+
+        [Fact]
+        public void RaiseFindsTheEventArgsOverloadOfOnPropertyChanged()
+        {
+            var source = new Overloaded();
+            var raised = new List<string>();
+            source.PropertyChanged += (sender, args) => raised.Add(args.PropertyName);
+
+            Dalleno.Helpers.CSharp.INotifyPropertyChangedImpl.Raise(source, "Name");
+
+            Assert.Equal(new[] { "Name" }, raised);
+        }
+
+        [Fact]
+        public void EncryptedTextDecryptsToTheSameText()
+        {
+            var key = Enumerable.Range(1, 32).Select(i => (byte)i).ToArray();
+
+            Assert.Equal("Mätvärde 5 Ω", Crypto.Crypto.Decrypt(Crypto.Crypto.Encrypt("Mätvärde 5 Ω", key), key));
+        }
+
         private class Source { }
         private class Middle { }
         private class Wanted { public string Route; }

@@ -110,6 +110,24 @@ namespace ZalriRia.Tests
         }
 
         [Fact]
+        public void AnEditedNodeLabelIsTheNodeTextWhenTextChangedIsRaisedAndACancelledOneRaisesNothing()
+        {
+            using (var form = Opened(NewRoot()))
+            {
+                var tree = Find<TreeView>(form);
+                var node = (Dalleno.Helpers.WindowsForms.NotificationTreeNode)tree.Nodes[0].Nodes[0];
+                var seen = new List<string>();
+                node.TextChanged += (sender, args) => seen.Add(node.Text);
+                var afterLabelEdit = typeof(System.Windows.Forms.TreeView).GetMethod("OnAfterLabelEdit", Private);
+
+                afterLabelEdit.Invoke(tree, new object[] { new NodeLabelEditEventArgs(node, "Feeder") });
+                afterLabelEdit.Invoke(tree, new object[] { new NodeLabelEditEventArgs(node) });
+
+                Assert.Equal(new[] { "Feeder" }, seen);
+            }
+        }
+
+        [Fact]
         public void CheckingAGroupSetsItsTestsAndSelectingShowsTheirPanels()
         {
             var root = NewRoot();

@@ -201,6 +201,29 @@ namespace ZalriRia.Tests
         }
 
         [Theory]
+        // An undercurrent stage up to 1 A, then a definite-time stage from 2 A that is slower
+        // than it or as fast; the undercurrent stage has no point where the other one takes over.
+        [InlineData(1.0, 1000)]
+        [InlineData(0.1, 100)]
+        public void ReferenceCurveGoesOnFromAnUndercurrentStageToALaterDefiniteTimeStage(double underTime, double underMilliseconds)
+        {
+            var curves = new List<ReferenceCurve>
+            {
+                new ReferenceCurve { type = ReferenceCurveType.Definite_Time_Under, i_set = 1, DefTime = underTime },
+                new ReferenceCurve { type = ReferenceCurveType.Definite_Time, i_set = 2, DefTime = 0.1 },
+            };
+            var points = ReferenceCurveHelper.GetFinalCurve(ref curves, false, 0, 5);
+
+            Assert.All(curves, curve => Assert.True(curve.inUse));
+            Assert.All(points.Where(point => point.X <= 1), point => Assert.Equal(underMilliseconds, point.Y));
+            Assert.DoesNotContain(points, point => point.X > 1 && point.X < 2);
+            var takeOver = points.First(point => point.X > 1);
+            Assert.Equal(2, takeOver.X, 2);
+            Assert.Equal(100, takeOver.Y);
+            Assert.Equal(new DataPoint(5, 100), points.Last());
+        }
+
+        [Theory]
         [InlineData(false, new[] { 2.0 }, "2006 Unit time")]
         [InlineData(false, new[] { 5.0 }, "100 Unit time")]
         [InlineData(false, new[] { 5.0, 2.0 }, "2006 Unit time")]

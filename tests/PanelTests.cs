@@ -146,11 +146,14 @@ namespace ZalriRia.Tests
             Named<CheckBox>(panel, "New_page_on_group").Checked = true;
             Click(panel, "ADDROW");
             var cells = All(panel).OfType<TextBox>().Skip(1).ToList();
+            var seen = new List<string>();
+            group.PropertyChanged += (sender, args) => seen.Add(string.Join("|", group.GroupData));
             cells[2].Text = "Relay 7SJ";
 
             Assert.Equal("Feeder E04", group.Name);
             Assert.True(group.PageBreak);
             Assert.Equal(new[] { "", "", "Relay 7SJ", "" }, group.GroupData);
+            Assert.Equal("||Relay 7SJ|", seen.Last());
             Assert.True(group.IsDirty);
             Assert.True(root.IsDirty);
         }
@@ -172,6 +175,22 @@ namespace ZalriRia.Tests
             Assert.Equal(group.GroupData.Count, All(panel).OfType<TextBox>().Count() - 1);
             Click(panel, "ADDROW");
             Assert.Equal((after ?? data).Length + 4, All(panel).OfType<TextBox>().Count() - 1);
+        }
+
+        [Fact]
+        public void TestPanelEditsTheTestAndShowsItsDataReadOnly()
+        {
+            var test = Root().GroupList[0].TestList[0];
+            var panel = AdapterResolver.Resolve<Panel>(test);
+
+            var boxes = All(panel).OfType<TextBox>().ToList();
+            Assert.Equal(new[] { "I> two shots", "Setting 1 A" }, boxes.Select(box => box.Text));
+            boxes[0].Text = "Renamed";
+            Named<CheckBox>(panel, "Include_Settings").Checked = true;
+
+            Assert.Equal("Renamed", test.Name);
+            Assert.True(test.IncludeSettings);
+            Assert.Contains(All(panel).OfType<Label>(), label => label.Text == "MAIN");
         }
 
         [Fact]

@@ -10,14 +10,14 @@ namespace Crypto
 		{
 			using (SymmetricAlgorithm alg = new RijndaelManaged { Mode = CipherMode.ECB, Key = key })
 			using (ICryptoTransform enc = alg.CreateEncryptor())
-				return Convert.ToBase64String(enc.TransformFinalBlock(Encoding.ASCII.GetBytes(input)));
+				return Convert.ToBase64String(enc.TransformFinalBlock(Encoding.UTF8.GetBytes(input)));
 		}
 
 		public static string Decrypt(string input, byte[] key)
 		{
 			using (SymmetricAlgorithm alg = new RijndaelManaged { Mode = CipherMode.ECB, Key = key })
 			using (ICryptoTransform dec = alg.CreateDecryptor())
-				return Encoding.ASCII.GetString(dec.TransformFinalBlock(Convert.FromBase64String(input)));
+				return Encoding.UTF8.GetString(dec.TransformFinalBlock(Convert.FromBase64String(input)));
 		}
 
 		public static string Hash(string input)

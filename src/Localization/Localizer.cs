@@ -23,7 +23,7 @@ namespace Localization
 		protected Dictionary<string, string> defaultsByKey = new Dictionary<string, string>();
 
 		private string language;
-		public string Context;
+		public string Context = string.Empty;
 
 		protected Localizer(string systemDirectory, string importDirectory, string searchPattern)
 		{

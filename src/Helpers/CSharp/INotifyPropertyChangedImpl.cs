@@ -11,9 +11,9 @@ namespace Dalleno.Helpers.CSharp
         public static void Raise(this INotifyPropertyChanged thisNotifyPropertyChanged, string propertyName)
         {
             var flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
-            // Only a method named OnPropertyChanged taking the event args is used; a type without
-            // one raises nothing and no error is thrown.
-            var method = thisNotifyPropertyChanged.GetType().GetMethod("OnPropertyChanged", flags);
+            // Only a method named OnPropertyChanged taking the event args is used, beside any
+            // overloads; a type without one raises nothing and no error is thrown.
+            var method = thisNotifyPropertyChanged.GetType().GetMethod("OnPropertyChanged", flags, null, new[] { typeof(PropertyChangedEventArgs) }, null);
             if (method != null)
             {
                 method.Invoke(thisNotifyPropertyChanged, new object[] { new PropertyChangedEventArgs(propertyName) });

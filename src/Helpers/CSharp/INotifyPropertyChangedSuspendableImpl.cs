@@ -28,9 +28,10 @@ namespace Dalleno.Helpers.CSharp
             var data = dataTable.GetValue(thisINotifyPropertyChangedSuspendable, _ => new INotifyPropertyChangedSuspendableImplData());
             if (!data.PropertyNameSuspendedLevel.ContainsKey(propertyName)) data.PropertyNameSuspendedLevel.Add(propertyName, 0);
             data.PropertyNameSuspendedLevel[propertyName]++;
-            // If the action throws, the count is not lowered and the property stays suspended.
-            action();
-            data.PropertyNameSuspendedLevel[propertyName]--;
+            // The count is lowered even when the action throws, so the property is not left
+            // suspended.
+            try { action(); }
+            finally { data.PropertyNameSuspendedLevel[propertyName]--; }
         }
 
         public static void Raise(this INotifyPropertyChangedSuspendable thisINotifyPropertyChangedSuspendable, string propertyName)

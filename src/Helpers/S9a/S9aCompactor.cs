@@ -756,7 +756,7 @@ namespace Dalleno.Helpers.S9a
                     if ((row.Cells[header] != "-" | idmt) && !header.Contains("COMPONENT") && UoFiltering(row.Headers, header))
                         row.AddLine(gennum, row.Cells[header]);
                     else if (row.Cells[header] != "-" && header.Contains("COMPONENT"))
-                        row.AddLine(gennum, header.Substring(23, 1) + ": " + row.Cells[header]);
+                        row.AddLine(gennum, header.Substring(header.IndexOf("_COMPONENT_") + 11, 1) + ": " + row.Cells[header]);
                     // Every GENERATOR_* cell is removed, including skipped ones. Only the merged
                     // per-generator cells remain. Headers is a copy, so adding merged cells does
                     // not disturb the loop.

@@ -372,7 +372,7 @@ namespace Dalleno.Helpers.S9a
                 .Case("JUST_TIME", () => UNIT_ABS_TIME)
                 .Case("EVENT_TIME", () => UNIT_EVENT_TIME)
                 .Case("PULSE_TIME", () => UNIT_PULSE_TIME)
-                .Case("MAX_DURATION", () => UNIT_TIME)
+                .Case("MAX_DURATION", () => UNIT_MAX_DURATION)
                 .Case("AMPLITUDE", () => Unit(context.Parent["NAME"], true))
                 .Case("AMPLITUDE_RAMP", () => Unit(context.Parent["NAME"], true) + UNIT_PER_SECOND)
                 .Case("PHASE", () => UNIT_PHASE)
@@ -436,7 +436,7 @@ namespace Dalleno.Helpers.S9a
                     .Case("RECORD", () => new IEnumerable<BulkItem>[] { section.OfType<BulkData>(),
                          section.Exists("GENERATORS") ?
                             section["GENERATORS"].Where(generatorSection => generatorSection.Ancestor("RESULT").All("RECORD").Count() == 1 ||
-                                generatorSection.Ancestor("RESULT").Any(recordSection => recordSection != generatorSection.Ancestor("RECORD") &&
+                                generatorSection.Ancestor("RESULT").All("RECORD").Any(recordSection => recordSection != generatorSection.Ancestor("RECORD") &&
                                 recordSection["GENERATORS"].Any(siblingGeneratorSection => siblingGeneratorSection["NAME"].Value == generatorSection["NAME"].Value &&
                                     Value(siblingGeneratorSection).Value != Value(generatorSection).Value))) :
                             Enumerable.Empty<BulkItem>()

@@ -55,10 +55,13 @@ namespace Dalleno.Helpers.WindowsForms
         public NotificationTreeView()
             : base()
         {
-            // AfterLabelEdit fires after the edit ends; if the user cancels, args.Label is null
-            // and the node text is unchanged, yet TextChanged is still raised.
+            // AfterLabelEdit fires after the edit ends but before the node takes the new text, so
+            // the text is set first; if the user cancels, args.Label is null, nothing changed and
+            // TextChanged is not raised.
             AfterLabelEdit += (sender, args) =>
             {
+                if (args.Label == null) return;
+                args.Node.Text = args.Label;
                 (args.Node as NotificationTreeNode)?.OnTextChanged(EventArgs.Empty);
             };
             AfterCheck += (sender, args) =>

@@ -97,7 +97,7 @@ namespace Dalleno.Adapters.Bulk.WindowsForms
                     {
                         controls.AddRange(
                             LabeledValueControl.Fill(tablePanel, data, "Name", data, "Value",
-                                true, false));
+                                mutable, false));
                     }
                 }
 

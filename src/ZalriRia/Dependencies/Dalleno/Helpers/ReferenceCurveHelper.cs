@@ -130,8 +130,8 @@ namespace Dalleno.ZalriRia.Dependencies.Dalleno.Helpers
                             if ((n == 0 || ((n > 0 && Curves[n - 1].i_set > current))) && ((previousSmallest >= newTime) || n == 0 || previousSmallest == 0))
                             {
                                 // On an equal nonzero time, biggestInUse keeps the earlier winner
-                                // and only the time is stored.
-                                if (previousSmallest == newTime && newTime != 0)
+                                // and only the time is stored, if that winner has a point here.
+                                if (previousSmallest == newTime && newTime != 0 && Curves[biggestInUse].GetPoint(current) != null)
                                 {
                                     previousSmallest = newTime;
                                     foundNewsmallest = true;
@@ -152,7 +152,7 @@ namespace Dalleno.ZalriRia.Dependencies.Dalleno.Helpers
                                 // A curve whose time is below its MinTime can't win here.
                                 if (Curves[n].MinTime <= newTime)
                                 {
-                                    if (previousSmallest == newTime && newTime != 0)
+                                    if (previousSmallest == newTime && newTime != 0 && Curves[biggestInUse].GetPoint(current) != null)
                                     {
                                         previousSmallest = newTime;
                                         foundNewsmallest = true;
@@ -172,13 +172,13 @@ namespace Dalleno.ZalriRia.Dependencies.Dalleno.Helpers
                 if (foundNewsmallest)
                 {
                     // The first time a later definite-time stage wins, a point from the nearest
-                    // earlier in-use curve at the same current is added first. The plot then shows
-                    // a vertical step rather than a slanted line.
+                    // earlier in-use curve that has one at the same current is added first. The
+                    // plot then shows a vertical step rather than a slanted line.
                     if (Curves[biggestInUse].type == ReferenceCurveType.Definite_Time && biggestInUse > 0 && !Curves[biggestInUse].inUse)
                     {
                         for (int n = 0; n <= biggestInUse; n++)
                         {
-                            if (Curves[biggestInUse - n].inUse)
+                            if (Curves[biggestInUse - n].inUse && Curves[biggestInUse - n].GetPoint(current) != null)
                             {
                                 double time = Curves[biggestInUse - n].GetPoint(current).Time;
                                 double currentd = Curves[biggestInUse - n].GetPoint(current).Current / 1000.0;

@@ -73,13 +73,13 @@ namespace Dalleno.ZalriRia.Dependencies.Dalleno.Helpers.WindowsForms
                     controls.Add(tb);
                     tb.TextChanged += (sender, args) =>
                     {
-                        // The group is raised before dataSource is updated, so its handlers still
-                        // see the old values.
-                        group.Raise(ChangeElementName);
+                        // The group is raised after dataSource is updated, so its handlers see the
+                        // new values.
                         for (int p = 0; p < controls.Count(); p++)
                         {
                             dataSource[p] = controls[p].Text;
                         }
+                        group.Raise(ChangeElementName);
                     };
 
                     int r = (int)Math.Floor((controls.Count() - 1) / (double)columns);
