@@ -117,8 +117,8 @@ namespace ZalriRia.Tests
         }
 
         [Theory]
-        // Four stored entries are shown as they are; any other count takes the HEAD's
-        // IDLABELn/IDTEXTn (padded to four) appended to what is stored, and marks the report dirty.
+        // Four stored entries are shown as they are; any other count is replaced by the HEAD's
+        // IDLABELn/IDTEXTn (padded to four), and the report is marked dirty.
         [InlineData(new[] { "A", "B", "C", "D" }, new[] { "1", "2", "3", "4" }, new[] { "A", "B", "C", "D", "1", "2", "3", "4" }, false)]
         [InlineData(new string[0], new string[0], new[] { "Substation", "Bay", "", "", "North", "E04", "", "" }, true)]
         [InlineData(new[] { "A" }, new[] { "A", "B", "C", "D" }, new[] { "Substation", "Bay", "", "", "A", "B", "C", "D" }, true)]
@@ -210,7 +210,13 @@ namespace ZalriRia.Tests
             Named<CheckBox>(panel, "ShowFooterOnAllPages").Checked = false;
             Click(panel, "ADDROW");
             Cells(logo, 1, 3)[0].Text = "Order 42";
-            ChoosingFile(image, () => logo.GetType().GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(logo, new object[] { EventArgs.Empty }));
+            Action clickLogo = () => logo.GetType().GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(logo, new object[] { EventArgs.Empty });
+            // A file that is not an image is refused and leaves the report's logo as it was.
+            var notAnImage = Path.Combine(TestData.ConfigFolder, "not-an-image.png");
+            File.WriteAllText(notAnImage, "text");
+            Assert.ThrowsAny<Exception>(() => ChoosingFile(notAnImage, clickLogo));
+            Assert.Equal("", root.LogoLocation);
+            ChoosingFile(image, clickLogo);
             All(panel).OfType<Button>().Single(button => button.Text == "⇄").PerformClick();
 
             Assert.Equal("Acme", root.HeaderText);

@@ -97,6 +97,20 @@ namespace ZalriRia.Tests
             form.Dispose();
         }
 
+        [Fact]
+        public void TheWindowMadeFromAPathAloneOpensItInEnglish()
+        {
+            var path = Path.Combine(TestData.ConfigFolder, "path-alone.s9a");
+            File.WriteAllText(path, TestData.File(TestData.MainTest));
+            Form form = null;
+
+            var texts = AnsweringDialogs(() => form = AdapterResolver.Resolve<Form>(path));
+
+            Assert.Contains(texts, text => text.Contains("Invalid license"));
+            Assert.Equal(new[] { "Quit", "Open", "Select language", "About" }, ToolStripTexts(form));
+            form.Dispose();
+        }
+
         [Theory]
         [InlineData("missing.s9a", null, "File not found.")]
         [InlineData("corrupt.s9a", "TESTFILE BEGIN\n  HEAD\nTESTFILE END\n", "Data corrupt.")]

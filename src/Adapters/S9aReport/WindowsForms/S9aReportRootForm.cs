@@ -292,10 +292,10 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
                 try
                 {
                     using (var stream = new FileStream(reportPathPath, FileMode.Create, FileAccess.Write))
+                    // The "Pdf" and "Export" keys select which stream adapter renders the report.
+                    using (var report = AdapterResolver.Resolve<Stream>(root, new[] { "Pdf", "Export" }))
                     {
-                        // The "Pdf" and "Export" keys select which stream adapter renders the
-                        // report.
-                        AdapterResolver.Resolve<Stream>(root, new[] { "Pdf", "Export" }).CopyTo(stream);
+                        report.CopyTo(stream);
                     }
                 }
                 catch (Exception x)
@@ -364,6 +364,8 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
 
         private bool TrySelectLanguage()
         {
+            // A form made without a localizer has no languages to choose from.
+            if (lngLocalizer == null) { return false; }
             var dialog = new LanguageSelector(lngLocalizer);
             // Restart only when the choice differs from the stored language; the setting is saved
             // first because the relaunched process reads it at start.
@@ -379,8 +381,8 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
 
         private void About()
         {
-            var dialog = new AboutBox();
-            dialog.ShowDialog();
+            using (var dialog = new AboutBox())
+                dialog.ShowDialog();
         }
 
         [DesignerCategory("Code")]
@@ -479,7 +481,9 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
 
             public void Localize(Localizer lng)
             {
-                // Each field keeps its English default until the localizer sets it for the key.
+                // Each field keeps its English default until the localizer sets it for the key; a
+                // form made without a localizer keeps them all.
+                if (lng == null) return;
                 lng.SetText("OPEN", ref OPEN);
                 lng.SetText("QUIT", ref QUIT);
                 lng.SetText("CLOSE", ref CLOSE);

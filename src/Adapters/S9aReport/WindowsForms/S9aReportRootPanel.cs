@@ -220,9 +220,9 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
                 if (row == 0)
                 {
 
-                    // Stored labels are used only when exactly four exist. Any other count appends
-                    // the value from the HEAD items, or an empty string if there are fewer items,
-                    // and marks the root dirty.
+                    // Stored labels are used only when exactly four exist. Any other count is
+                    // replaced by the values from the HEAD items, or an empty string if there are
+                    // fewer items, and marks the root dirty.
                     if (root.ReportMetaDataLabels.Any() && root.ReportMetaDataLabels.Count == numOfElementsPerRow)
                     {
                         item.Text = root.ReportMetaDataLabels[i];
@@ -230,8 +230,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
                     else
                     {
                         item.Text = (items.Count() > i ? items.ElementAt(i).Value : "");
-                        // With a stored count that is neither zero nor four, appending adds to the
-                        // existing entries instead of replacing them, so the list passes four.
+                        if (i == 0) root.ReportMetaDataLabels.Clear();
                         root.ReportMetaDataLabels.Add(item.Text);
                         root.IsDirty = true;
                     }
@@ -257,6 +256,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
                     else
                     {
                         item.Text = (values.Count() > i - numOfElementsPerRow ? values.ElementAt(i - numOfElementsPerRow).Value : "");
+                        if (i == numOfElementsPerRow) root.ReportMetaData.Clear();
                         root.ReportMetaData.Add(item.Text);
                         root.IsDirty = true;
                     }

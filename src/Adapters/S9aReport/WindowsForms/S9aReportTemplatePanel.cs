@@ -272,10 +272,12 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
                 ofd.Filter = "Image files (*.jpg, *.jpeg, *.jpe, *.jfif, *.png) | *.jpg; *.jpeg; *.jpe; *.jfif; *.png";
                 if (ofd.ShowDialog() != DialogResult.Cancel)
                 {
-                    // The path is stored on the root before the image is loaded, so the root keeps
-                    // the chosen file even when the preview is shown from it.
+                    // The image is loaded before its path is stored on the root, so a file that is
+                    // not an image leaves the root's logo as it was. The previous image is released.
+                    var image = Image.FromFile(ofd.FileName);
                     root.LogoLocation = ofd.FileName;
-                    logo.Image = Image.FromFile(root.LogoLocation);
+                    logo.Image?.Dispose();
+                    logo.Image = image;
                     logo.Refresh();
                 }
             };
