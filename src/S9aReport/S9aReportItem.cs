@@ -9,6 +9,13 @@ using Dalleno.Helpers.S9a;
 
 namespace Dalleno.S9aReport
 {
+	/// <summary>
+	/// Base of the report model: change notification and the dirty flag.
+	/// </summary>
+	public abstract class S9aReportItem : IsDirtyItem
+	{
+	}
+
 	public class S9aReportGraph : S9aReportItem
 	{
 		private string name;
