@@ -61,7 +61,7 @@ namespace Dalleno.Adapters
             Func<List<AdapterInfo>, List<string>> extraFoundHintList = (infoList) => foundHintList(infoList).SkipWhile((foundHint, index) => index < resolveHintList.Count() && foundHint == resolveHintList[index]).ToList();
             // Sums the inheritance distance at each joint: input to first adapter, each output to
             // the next input, last output to the wanted type.
-            Func<List<AdapterInfo>, int> depthOfInheritence = (infoList) => (new[] { resolveInType }.Concat(infoList.Select(info => info.OutType))).Zip((infoList.Select(info => info.InType).Concat(new[] { resolveOutType })), (outType, inType) => outType.DepthOfInheritence(inType)).Sum();
+            Func<List<AdapterInfo>, int> depthOfInheritance = (infoList) => (new[] { resolveInType }.Concat(infoList.Select(info => info.OutType))).Zip((infoList.Select(info => info.InType).Concat(new[] { resolveOutType })), (outType, inType) => outType.DepthOfInheritance(inType)).Sum();
             List<List<AdapterInfo>> infoListList = new List<List<AdapterInfo>>();
             Action<Type, List<AdapterInfo>> find = null;
             // Depth-first search; a chain ends as soon as the current type fits the wanted type,
@@ -83,7 +83,7 @@ namespace Dalleno.Adapters
             find(resolveInType, new List<AdapterInfo>());
             // Best chain first: most matched hints, then fewest unrequested chain hints, fewest
             // unused requested hints, shortest chain, closest type fit.
-            foreach (var infoList in infoListList.OrderByDescending(infoList => matchHintList(infoList).Count()).ThenBy(infoList => extraFoundHintList(infoList).Count()).ThenBy(infoList => extraResolveHintList(infoList).Count()).ThenBy(infoList => infoList.Count()).ThenBy(infoList => depthOfInheritence(infoList)).ToList())
+            foreach (var infoList in infoListList.OrderByDescending(infoList => matchHintList(infoList).Count()).ThenBy(infoList => extraFoundHintList(infoList).Count()).ThenBy(infoList => extraResolveHintList(infoList).Count()).ThenBy(infoList => infoList.Count()).ThenBy(infoList => depthOfInheritance(infoList)).ToList())
             {
                 try
                 {

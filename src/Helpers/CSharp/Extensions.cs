@@ -46,7 +46,7 @@ namespace Dalleno.Helpers.CSharp
         /// How many steps up the base types of thisType still fit baseType: 0 when thisType is
         /// the closest fit, e.g. a class to itself or to an interface it declares.
         /// </summary>
-        public static int DepthOfInheritence(this Type thisType, Type baseType)
+        public static int DepthOfInheritance(this Type thisType, Type baseType)
         {
             var depth = 0;
             for (var type = thisType; type.BaseType != null && baseType.IsAssignableFrom(type.BaseType); type = type.BaseType)

@@ -31,7 +31,7 @@ namespace Dalleno.Helpers.S9a
         };
 
         public static readonly IReadOnlyList<string> ImpedanceAxisList = new List<string>() { "Linear" };
-        public static readonly IReadOnlyList<string> PreFautltFaultAxisList = new List<string>() { "Linear" };
+        public static readonly IReadOnlyList<string> PreFaultFaultAxisList = new List<string>() { "Linear" };
         public static readonly IReadOnlyList<string> RampAxisList = new List<string>() { "Linear" };
         public static readonly IReadOnlyList<string> CtMagnetizationAxesList = new List<string>() { "Logarithmic" };
         public static readonly IReadOnlyList<string> IDMTAxesList = new List<string>() { "Linear", "Logarithmic" };

@@ -683,7 +683,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
         /// <param name="test">The test.</param>
         /// <param name="indentMargin">The indent margin.</param>
         /// <returns></returns>
-        private static Table FillSettingsPrefaultFault(S9aReportTest test, double indentMargin)
+        private static Table FillSettingsPreFaultFault(S9aReportTest test, double indentMargin)
         {
             BulkItem item = test.Bulk;
             var configTable = (Table)AdapterResolver.Resolve<DocumentObject>(S9aCompactor.CreatePR_FSettingsTable(item["SETTINGS"].All("STATE")), new[] { "Table" });
@@ -962,7 +962,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                     // section.Add.
                     SwitchValue.On<string>(((string)item["INSTRUMENT"]).Substring(0, 4), null)
                         .Case("MAIN", () => section.Add(FillSettingsMain(test, indentMargin)))
-                        .Case("PR_F", () => section.Add(FillSettingsPrefaultFault(test, indentMargin)))
+                        .Case("PR_F", () => section.Add(FillSettingsPreFaultFault(test, indentMargin)))
                         .Case("RAMP", () => section.Add(FillSettingsRamp(test, indentMargin)))
                         .Case("SEQR", () => section.Add(FillSettingsSeqr(test, indentMargin)))
                         .Case("CT_M", () => section.Add(FillSettingsCtMagnetization(test, hintList, indentMargin)))

@@ -107,7 +107,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
             {
                 var samples = bulkTest["RESULT"]["RECORD"]["SAMPLES"];
 
-                // Init both axises
+                // Init both axes
                 Axis iAxis = axisCreatorFunc();
                 iAxis.Title = (string)S9aPrettify.Name(samples.First()["I"], null, null);
                 iAxis.Title += string.Format(" ({0})", S9aPrettify.Unit(samples.First()["I"], false, null));

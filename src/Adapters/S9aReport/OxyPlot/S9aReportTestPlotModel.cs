@@ -211,15 +211,15 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 
 			if (testSection["SETTINGS"].Exists("REFERENCEGRAPHDATA") && testSection["SETTINGS"]["REFERENCEGRAPHDATA"].Any())
 			{
-				var referenceCurveeList =
+				var referenceCurveList =
 					testSection["SETTINGS"]["REFERENCEGRAPHDATA"]["CURVES"].ItemList.Where(i => i.Name == "CURVE");
 				
-				if (referenceCurveeList.Count() > 0)
+				if (referenceCurveList.Count() > 0)
 				{
 					// Only the first CURVE decides the marker choice below; a Definite_Time_Under
 					// curve picks the lowest-current point of each record, any other type the
 					// highest.
-					defTimeReferenceCurve = (ReferenceCurveType) Enum.Parse(typeof (ReferenceCurveType), referenceCurveeList.First()["TYPE"].Value) == ReferenceCurveType.Definite_Time_Under;
+					defTimeReferenceCurve = (ReferenceCurveType) Enum.Parse(typeof (ReferenceCurveType), referenceCurveList.First()["TYPE"].Value) == ReferenceCurveType.Definite_Time_Under;
 				}
 			}
 
@@ -326,10 +326,10 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 			if (testSection["SETTINGS"].Exists("REFERENCEGRAPHDATA") &&
 			    testSection["SETTINGS"]["REFERENCEGRAPHDATA"].Any())
 			{
-				var referenceCurveeList =
+				var referenceCurveList =
 					testSection["SETTINGS"]["REFERENCEGRAPHDATA"]["CURVES"].ItemList.Where(i => i.Name == "CURVE");
 
-				if (referenceCurveeList.Count() > 0)
+				if (referenceCurveList.Count() > 0)
 				{
 					var referenceTrippingCurve = new LineSeries
 					                              	{
@@ -340,7 +340,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 
 					var curveList = new List<ReferenceCurve>();
 
-					foreach (var referenceCurve in referenceCurveeList)
+					foreach (var referenceCurve in referenceCurveList)
 					{
 						curveList.Add(
 							new ReferenceCurve

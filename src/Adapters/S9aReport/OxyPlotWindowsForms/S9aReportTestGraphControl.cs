@@ -23,7 +23,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlotWindowsForms
             var axesHintList = SwitchValue<IReadOnlyList<string>>.On((string)test.Bulk["INSTRUMENT"], null)
                 .Case("CT_M", () => S9aMeta.CtMagnetizationAxesList)
                 .Case("IMPE", () => S9aMeta.ImpedanceAxisList)
-                .Case("PR_F", () => S9aMeta.PreFautltFaultAxisList)
+                .Case("PR_F", () => S9aMeta.PreFaultFaultAxisList)
                 .Case("RAMP", () => S9aMeta.RampAxisList)
                 .Case("MAIN", () => S9aMeta.IDMTAxesList)
                 .Default();

@@ -93,7 +93,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
             var items = head.Where(item => new Regex("^" + BulkItem.RegexStringDynamicLabel + BulkItem.RegexStringDynamicNumber + "$").IsMatch(item.Name));
             var values = head.Where(item => new Regex("^" + BulkItem.RegexStringDynamicText + BulkItem.RegexStringDynamicNumber + "$").IsMatch(item.Name));
 
-            AddMetaInfoTabelControls(items, values, root, cbxPanel);
+            AddMetaInfoTableControls(items, values, root, cbxPanel);
 
             Label lblsep = new Label();
             lblsep.Height = 45;
@@ -204,7 +204,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
         /// Builds a 4x2 grid of text boxes: row 0 edits ReportMetaDataLabels, row 1 edits
         /// ReportMetaData, each holding four entries once seeding is done.
         /// </summary>
-        private void AddMetaInfoTabelControls(System.Collections.Generic.IEnumerable<BulkItem> items, System.Collections.Generic.IEnumerable<BulkItem> values, S9aReportRoot root, SlimLayoutSpacingPanel panel)
+        private void AddMetaInfoTableControls(System.Collections.Generic.IEnumerable<BulkItem> items, System.Collections.Generic.IEnumerable<BulkItem> values, S9aReportRoot root, SlimLayoutSpacingPanel panel)
         {
             int numOfElementsPerRow = 4;
             int numOfRows = 2;

@@ -109,7 +109,7 @@ namespace Dalleno.ZalriRia.Dependencies.Dalleno.Helpers
             double intervalEnd = MaxValue - minValue;
             for (int t = (1); t <= steps; t++)
             {
-                bool foundNewsmallest = false;
+                bool foundNewSmallest = false;
                 // The first sample is one step above minValue and the last equals MaxValue; for 0
                 // to 10 the samples are 0.01, 0.02 … 10.
                 double current = minValue + (intervalEnd / steps) * t;
@@ -134,13 +134,13 @@ namespace Dalleno.ZalriRia.Dependencies.Dalleno.Helpers
                                 if (previousSmallest == newTime && newTime != 0 && Curves[biggestInUse].GetPoint(current) != null)
                                 {
                                     previousSmallest = newTime;
-                                    foundNewsmallest = true;
+                                    foundNewSmallest = true;
                                 }
                                 else
                                 {
                                     previousSmallest = newTime;
                                     biggestInUse = n;
-                                    foundNewsmallest = true;
+                                    foundNewSmallest = true;
                                 }
                             }
                         }
@@ -155,13 +155,13 @@ namespace Dalleno.ZalriRia.Dependencies.Dalleno.Helpers
                                     if (previousSmallest == newTime && newTime != 0 && Curves[biggestInUse].GetPoint(current) != null)
                                     {
                                         previousSmallest = newTime;
-                                        foundNewsmallest = true;
+                                        foundNewSmallest = true;
                                     }
                                     else
                                     {
                                         previousSmallest = newTime;
                                         biggestInUse = n;
-                                        foundNewsmallest = true;
+                                        foundNewSmallest = true;
                                     }
                                 }
                             }
@@ -169,7 +169,7 @@ namespace Dalleno.ZalriRia.Dependencies.Dalleno.Helpers
                     }
                 }
 
-                if (foundNewsmallest)
+                if (foundNewSmallest)
                 {
                     // The first time a later definite-time stage wins, a point from the nearest
                     // earlier in-use curve that has one at the same current is added first. The
