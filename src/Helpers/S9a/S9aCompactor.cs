@@ -213,11 +213,11 @@ namespace Dalleno.Helpers.S9a
             {
                 //Default table
                 //=============================================================================================================
-                foreach (BulkItem fr in results)
+                foreach (BulkItem result in results)
                 {
                     TableRow row = new TableRow();
-                    row.TrySet(fr, "TIME");
-                    row.TrySet(fr, "BI");
+                    row.TrySet(result, "TIME");
+                    row.TrySet(result, "BI");
                     s9atable.Add(row);
                 }
                 //=============================================================================================================
@@ -290,7 +290,7 @@ namespace Dalleno.Helpers.S9a
         /// </summary>
         /// <param name="states"></param>
         /// <returns>True if some component is not set as default</returns>
-        static bool IsCompDefault(IList<BulkItem> states)
+        static bool IsCompNonDefault(IList<BulkItem> states)
         {
             foreach (BulkItem item in states)
             {
@@ -332,7 +332,7 @@ namespace Dalleno.Helpers.S9a
             // Components are only considered in expert mode. Otherwise the percentage cells are
             // never added.
             if (expertmode)
-                includecomp = IsCompDefault(test["SETTINGS"].All("STATE"));
+                includecomp = IsCompNonDefault(test["SETTINGS"].All("STATE"));
             else
                 includecomp = false; //default value
             int i = 1;
@@ -385,7 +385,7 @@ namespace Dalleno.Helpers.S9a
             List<TableRow> table = new List<TableRow>();
             // Needs at least two states: the first supplies the start and speed rows, the second
             // the stop row.
-            bool includecomp = IsCompDefault(states);
+            bool includecomp = IsCompNonDefault(states);
 
             //Time, Generators & Bi/Bo
             TableRow row = new TableRow();
@@ -428,7 +428,7 @@ namespace Dalleno.Helpers.S9a
         {
             List<TableRow> table = new List<TableRow>();
             int i = 1;
-            bool includecomp = IsCompDefault(states);
+            bool includecomp = IsCompNonDefault(states);
             foreach (BulkItem state in states)
             {
                 TableRow row = new TableRow();
@@ -455,7 +455,7 @@ namespace Dalleno.Helpers.S9a
         public static IList<BulkItem> CreatePR_FSettingsTable(IList<BulkItem> states)
         {
             List<TableRow> table = new List<TableRow>();
-            bool includecomp = IsCompDefault(states);
+            bool includecomp = IsCompNonDefault(states);
             string delay = "";
             string[] names = new string[3]
             {
@@ -1243,13 +1243,12 @@ namespace Dalleno.Helpers.S9a
                 }
                 #endregion
             }
-            // Only the first row is passed as the settings row. CombineGenerators does not read
-            // that flag.
-            bool settings = true;
+            // The flag marks the first row only. CombineGenerators does not read it.
+            bool firstRow = true;
             foreach (TableRow row in rows)
             {
-                CombineGenerators(row, idmt, settings);
-                settings = false;
+                CombineGenerators(row, idmt, firstRow);
+                firstRow = false;
             }
 
             // Checks the header list from before CombineGenerators, minus the removed columns. If

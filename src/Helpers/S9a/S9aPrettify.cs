@@ -303,7 +303,7 @@ namespace Dalleno.Helpers.S9a
                 context = item;
             }
 
-            String knownSecondaryMeasurementValue = SwitchValue<string>.On(item.Name)
+            String knownValue = SwitchValue<string>.On(item.Name)
                 .Case("INSTRUMENT", () => SwitchValue<string>.On(item.Value)
                     .Case("MAIN", () => MAIN)
                     .Case("PR_F", () => PREFAULTFAULT)
@@ -314,9 +314,9 @@ namespace Dalleno.Helpers.S9a
                     .Default(() => (String)null))
                 .Default(() => (String)null);
 
-            if (knownSecondaryMeasurementValue != null)
+            if (knownValue != null)
             {
-                return new RefRead<String>(knownSecondaryMeasurementValue);
+                return new RefRead<String>(knownValue);
             }
 
             return SwitchType<RefRead<String>>.On(item)
