@@ -166,7 +166,7 @@ namespace ZalriRia.Tests
         [InlineData(new string[0], null)]
         public void GroupRowsAreRemovedFourAtATimeOnlyWhenTheLastFourCellsAreEmpty(string[] data, string[] after)
         {
-            var group = new S9aReportGroup("G", testGroupData: data.ToList());
+            var group = new S9aReportGroup("G", groupData: data.ToList());
             var panel = AdapterResolver.Resolve<Panel>(group);
 
             Click(panel, "REMOVEROW");

@@ -32,7 +32,7 @@ namespace Dalleno.Adapters
                 InType = typeof(TIn),
                 OutType = typeof(TOut),
                 HintList = registerHintList,
-                Creator = (obj, extraHint) => creator((TIn)obj, extraHint),
+                Creator = (obj, extraHintList) => creator((TIn)obj, extraHintList),
             });
         }
         public static void Register<TIn, TOut>(Func<TIn, TOut> creator, IList<string> registerHintList = null)
@@ -53,7 +53,7 @@ namespace Dalleno.Adapters
             Func<List<AdapterInfo>, List<string>> foundHintList = (infoList) => infoList.SelectMany(info => info.HintList).ToList();
             // Longest common prefix of requested and chain hints; ["a","x"] against ["a","b"]
             // gives ["a"].
-            Func<List<AdapterInfo>, List<string>> matchHintList = (infoList) => resolveHintList.Zip(foundHintList(infoList), (resolveHint, totalHint) => new { resolveHint = resolveHint, equal = resolveHint == totalHint }).TakeWhile(equalHint => equalHint.equal).Select(equalHint => equalHint.resolveHint).ToList();
+            Func<List<AdapterInfo>, List<string>> matchHintList = (infoList) => resolveHintList.Zip(foundHintList(infoList), (resolveHint, foundHint) => new { resolveHint = resolveHint, equal = resolveHint == foundHint }).TakeWhile(equalHint => equalHint.equal).Select(equalHint => equalHint.resolveHint).ToList();
             // Requested hints after that prefix; these are passed to every creator in the chosen
             // chain.
             Func<List<AdapterInfo>, List<string>> extraResolveHintList = (infoList) => resolveHintList.SkipWhile((resolveHint, index) => index < foundHintList(infoList).Count() && resolveHint == foundHintList(infoList)[index]).ToList();

@@ -274,17 +274,17 @@ namespace Dalleno.S9aReport
 		private List<string> groupData { get; set; }
 		private bool pageBreak;
 		
-		public S9aReportGroup(string name, bool include = true, bool pageBreak = false, IEnumerable<S9aReportTest> testEnumerable = null, List<string> testGroupData = null)
+		public S9aReportGroup(string name, bool include = true, bool pageBreak = false, IEnumerable<S9aReportTest> testEnumerable = null, List<string> groupData = null)
 		{
 			if (testEnumerable == null)
 			{
 				testEnumerable = new S9aReportTest[0];
 			}
-			if (testGroupData == null)
+			if (groupData == null)
 			{
-				testGroupData = new List<string>();
+				groupData = new List<string>();
 			}
-			this.groupData = testGroupData;
+			this.groupData = groupData;
 			this.name = name;
 			this.include = include;
 			this.pageBreak = pageBreak;

@@ -38,13 +38,13 @@ namespace Dalleno.Helpers.CSharp
             // Fails early when the field is absent, since a wrong name would otherwise only
             // surface inside the getter.
             if (fieldInfo == null) { throw new InvalidOperationException(typeof(T) + " does not have a field \"" + fieldName + "\""); }
-            var gettable = new Ref<TField>(
+            var fieldRef = new Ref<TField>(
                 getter: () => ReflectionRethrow.Do(() => (TField)fieldInfo.GetValue(thisNotifyPropertyChanged)),
                 setter: (newValue) => ReflectionRethrow.Do(() => fieldInfo.SetValue(thisNotifyPropertyChanged, newValue))
             );
             // Equal values change nothing and raise nothing, so listeners only see real changes.
-            if (object.Equals(gettable.Value, value)) { return; }
-            gettable.Value = value;
+            if (object.Equals(fieldRef.Value, value)) { return; }
+            fieldRef.Value = value;
             raise();
 
         }

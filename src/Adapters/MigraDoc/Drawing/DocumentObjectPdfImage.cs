@@ -133,7 +133,7 @@ namespace Dalleno.Adapters.MigraDoc.Drawing
                              (treeViewElement as TreeView).ExpandAll();
                             if(treeView != null && treeView.SelectedNode != null)
                             {
-                                var selectedNode = SelectNode((treeViewElement as TreeView).Nodes, treeView);
+                                var selectedNode = FindNode((treeViewElement as TreeView).Nodes, treeView);
                                 if(selectedNode != null)
                                 {
                                     (treeViewElement as TreeView).SelectedNode = selectedNode;
@@ -153,7 +153,7 @@ namespace Dalleno.Adapters.MigraDoc.Drawing
         /// the selection has a parent, the parent's index must match too. The first match wins, and
         /// null means no node matched.
         /// </summary>
-        static TreeNode SelectNode(TreeNodeCollection nodes, TreeView treeView)
+        static TreeNode FindNode(TreeNodeCollection nodes, TreeView treeView)
         {
             foreach (TreeNode node in nodes)
             {
@@ -163,7 +163,7 @@ namespace Dalleno.Adapters.MigraDoc.Drawing
                 }
                 if (node.Nodes != null && node.Nodes.Count > 0)
                 {
-                    var foundNode = SelectNode(node.Nodes, treeView);
+                    var foundNode = FindNode(node.Nodes, treeView);
                     if (foundNode != null)
                     {
                         return foundNode;

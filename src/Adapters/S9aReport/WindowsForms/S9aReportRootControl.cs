@@ -188,14 +188,14 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
       }).SizeFill();
       leftGroupBox.Controls.Add(treeView);
 
-      var f = new SlimLayoutPanel();
-      f.ColumnCount(3);
-      f.Controls.Add(preview, 0, 0);
-      f.Controls.Add(editInspect, 0, 0);
-      f.Controls.Add(editTemplate, 0, 0);
-      Controls.Add(f);
-      f.DockTop();
-      f.Height = 30;
+      var viewButtonPanel = new SlimLayoutPanel();
+      viewButtonPanel.ColumnCount(3);
+      viewButtonPanel.Controls.Add(preview, 0, 0);
+      viewButtonPanel.Controls.Add(editInspect, 0, 0);
+      viewButtonPanel.Controls.Add(editTemplate, 0, 0);
+      Controls.Add(viewButtonPanel);
+      viewButtonPanel.DockTop();
+      viewButtonPanel.Height = 30;
 
       {
         var treeViewToolStrip = new ToolStrip().DockBottom();
@@ -442,10 +442,10 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
 
                   if (previousSelectedNode != null)
                   {
-                    TreeNode tempNode1 = args.Node.Level == 2 ? args.Node.Parent : args.Node;
-                    TreeNode tempNode2 = previousSelectedNode.Level == 2 ? previousSelectedNode.Parent : previousSelectedNode;
-                    TreeNode firstNodeChange = tempNode2.Index > tempNode1.Index ? tempNode1 : tempNode2;
-                    TreeNode lastNodeChange = tempNode2.Index < tempNode1.Index ? tempNode1 : tempNode2;
+                    TreeNode clickedGroupNode = args.Node.Level == 2 ? args.Node.Parent : args.Node;
+                    TreeNode previousGroupNode = previousSelectedNode.Level == 2 ? previousSelectedNode.Parent : previousSelectedNode;
+                    TreeNode firstNodeChange = previousGroupNode.Index > clickedGroupNode.Index ? clickedGroupNode : previousGroupNode;
+                    TreeNode lastNodeChange = previousGroupNode.Index < clickedGroupNode.Index ? clickedGroupNode : previousGroupNode;
 
                     if (firstNodeChange == rootNode)
                     {
@@ -454,9 +454,9 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
 
                     for (int i = firstNodeChange.Index; i <= lastNodeChange.Index; i++)
                     {
-                      int firstNodeCount = i == firstNodeChange.Index ? (tempNode1.Index < tempNode2.Index ? args.Node.Index : previousSelectedNode.Index) : 0;
-                      int lastNodeCount = i == lastNodeChange.Index ? (tempNode1.Index > tempNode2.Index ? args.Node.Index : previousSelectedNode.Index) : rootNode.Nodes[i].Nodes.Count;
-                      for (int j = firstNodeCount; j < lastNodeCount; j++)
+                      int firstTestIndex = i == firstNodeChange.Index ? (clickedGroupNode.Index < previousGroupNode.Index ? args.Node.Index : previousSelectedNode.Index) : 0;
+                      int endTestIndex = i == lastNodeChange.Index ? (clickedGroupNode.Index > previousGroupNode.Index ? args.Node.Index : previousSelectedNode.Index) : rootNode.Nodes[i].Nodes.Count;
+                      for (int j = firstTestIndex; j < endTestIndex; j++)
                       {
                         if (previousSelectedNode.Parent != null && previousSelectedNode.Parent.Level == 1 && !selectedNodes.Contains(rootNode.Nodes[i].Nodes[j]))
                         {
@@ -631,14 +631,14 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
       {
         if (view != null && view.SelectedNode != null)
         {
-          TreeNode selectNode = SelectViewNode(rootNode.Nodes, view);
+          TreeNode selectNode = FindViewNode(rootNode.Nodes, view);
           if (selectNode != null)
           {
             SelectedNode = selectNode;
           }
         }
       }
-      TreeNode SelectViewNode(TreeNodeCollection nodes, TreeView treeView)
+      TreeNode FindViewNode(TreeNodeCollection nodes, TreeView treeView)
       {
         foreach (TreeNode node in nodes)
         {
@@ -652,7 +652,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
 
           if (node.Nodes != null && node.Nodes.Count > 0 && node.Level < 2)
           {
-            TreeNode foundNode = SelectViewNode(node.Nodes, treeView);
+            TreeNode foundNode = FindViewNode(node.Nodes, treeView);
             if (foundNode != null)
             {
               return foundNode;

@@ -123,7 +123,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
             var name = Path.GetFileNameWithoutExtension(path);
             var parentPath = Path.GetDirectoryName(path);
             var bulkPath = path;
-            var a5RBulkPath = Path.Combine(parentPath, name + ".s9r2");
+            var s9aReportPath = Path.Combine(parentPath, name + ".s9r2");
 
             string relevantPath = null;
 
@@ -162,7 +162,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
                 }
 
                 // S9aReport
-                relevantPath = a5RBulkPath;
+                relevantPath = s9aReportPath;
                 // The recording is passed through the streaming context, so the report being
                 // deserialized can be bound to this recording.
                 var s9aReportFormatter = new S9aReportJsonFormatter()
@@ -172,7 +172,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
 
                 try
                 {
-                    using (var stream = new FileStream(a5RBulkPath, FileMode.Open, FileAccess.Read))
+                    using (var stream = new FileStream(s9aReportPath, FileMode.Open, FileAccess.Read))
                     {
                         root = (S9aReportRoot)s9aReportFormatter.Deserialize(stream);
                     }
@@ -227,7 +227,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
             var name = Path.GetFileNameWithoutExtension(bulkPath);
             // The report settings sit next to the recording under the same name, e.g.
             // "D:\tests\cable7.s9r1" gives "D:\tests\cable7.s9r2".
-            var a5RBulkPath = Path.Combine(Path.GetDirectoryName(bulkPath), name + ".s9r2");
+            var s9aReportPath = Path.Combine(Path.GetDirectoryName(bulkPath), name + ".s9r2");
 
             string relevantPath = null;
 
@@ -247,14 +247,14 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
                 root.Bulk.IsDirty = false;
 
                 // S9aReport
-                relevantPath = a5RBulkPath;
+                relevantPath = s9aReportPath;
                 var s9aReportFormatter = new S9aReportJsonFormatter()
                 {
                     Context = new StreamingContext(StreamingContextStates.All, root.Bulk)
                 };
 
                 {
-                    using (var stream = new FileStream(a5RBulkPath, FileMode.Create, FileAccess.Write))
+                    using (var stream = new FileStream(s9aReportPath, FileMode.Create, FileAccess.Write))
                     {
                         s9aReportFormatter.Serialize(stream, root);
                     }
@@ -281,17 +281,17 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
             }
         }
 
-        private bool ProcessReportSaveAs(string reportPathPath)
+        private bool ProcessReportSaveAs(string reportPath)
         {
             string relevantPath = null;
 
             try
             {
                 // Report
-                relevantPath = reportPathPath;
+                relevantPath = reportPath;
                 try
                 {
-                    using (var stream = new FileStream(reportPathPath, FileMode.Create, FileAccess.Write))
+                    using (var stream = new FileStream(reportPath, FileMode.Create, FileAccess.Write))
                     // The "Pdf" and "Export" keys select which stream adapter renders the report.
                     using (var report = AdapterResolver.Resolve<Stream>(root, new[] { "Pdf", "Export" }))
                     {

@@ -215,8 +215,8 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
             int row = 0;
             for (int i = 0; i < numOfTextBoxesTotal; i++)
             {
-                var item = new TextBox();
-                item.Width = 100;
+                var textBox = new TextBox();
+                textBox.Width = 100;
                 if (row == 0)
                 {
 
@@ -225,20 +225,20 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
                     // fewer items, and marks the root dirty.
                     if (root.ReportMetaDataLabels.Any() && root.ReportMetaDataLabels.Count == numOfElementsPerRow)
                     {
-                        item.Text = root.ReportMetaDataLabels[i];
+                        textBox.Text = root.ReportMetaDataLabels[i];
                     }
                     else
                     {
-                        item.Text = (items.Count() > i ? items.ElementAt(i).Value : "");
+                        textBox.Text = (items.Count() > i ? items.ElementAt(i).Value : "");
                         if (i == 0) root.ReportMetaDataLabels.Clear();
-                        root.ReportMetaDataLabels.Add(item.Text);
+                        root.ReportMetaDataLabels.Add(textBox.Text);
                         root.IsDirty = true;
                     }
-                    txtLabels.Add(item);
+                    txtLabels.Add(textBox);
 
                     // Each edit rewrites every label from its text box in order, so box index l
                     // always maps to list index l.
-                    item.TextChanged += (sender, args) => {
+                    textBox.TextChanged += (sender, args) => {
                         for (int l = 0; l < txtLabels.Count(); l++)
                         {
                             root.ReportMetaDataLabels[l] = txtLabels[l].Text;
@@ -251,18 +251,18 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
                     {
                         // Value boxes are i = 4..7, so subtracting the row width gives list
                         // indices 0..3. For example, i = 6 reads ReportMetaData[2].
-                        item.Text = root.ReportMetaData[i - numOfElementsPerRow];
+                        textBox.Text = root.ReportMetaData[i - numOfElementsPerRow];
                     }
                     else
                     {
-                        item.Text = (values.Count() > i - numOfElementsPerRow ? values.ElementAt(i - numOfElementsPerRow).Value : "");
+                        textBox.Text = (values.Count() > i - numOfElementsPerRow ? values.ElementAt(i - numOfElementsPerRow).Value : "");
                         if (i == numOfElementsPerRow) root.ReportMetaData.Clear();
-                        root.ReportMetaData.Add(item.Text);
+                        root.ReportMetaData.Add(textBox.Text);
                         root.IsDirty = true;
                     }
-                    txtValues.Add(item);
+                    txtValues.Add(textBox);
 
-                    item.TextChanged += (sender, args) => {
+                    textBox.TextChanged += (sender, args) => {
                         for (int l = 0; l < txtValues.Count(); l++)
                         {
                             root.ReportMetaData[l] = txtValues[l].Text;
@@ -273,7 +273,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
 
                 // The column is i minus four times the current row. For example, i = 5 with row 1
                 // goes to column 1.
-                panel.Controls.Add(item, i - (numOfElementsPerRow * row), row);
+                panel.Controls.Add(textBox, i - (numOfElementsPerRow * row), row);
                 // After the last column of a row (column 3), later boxes move to the next row.
                 if (i - (numOfElementsPerRow * row) == numOfElementsPerRow - 1)
                 {
