@@ -121,10 +121,10 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
                 // Calculate axis min and max
                 double absoluteMinimum = Double.NegativeInfinity; // Do not used absolut minimum value, that the default is.
                 double scaling = 1.1;
-                double iMin = valueModifierFunc(samples.Min(sampleSection => (double) (double)sampleSection["I"]));
-                double iMax = valueModifierFunc(samples.Max(sampleSection => (double) (double)sampleSection["I"]));
-                double uMin = valueModifierFunc(samples.Min(sampleSection => (double) (double)sampleSection["U"]));
-                double uMax = valueModifierFunc(samples.Max(sampleSection => (double) (double)sampleSection["U"]));
+                double iMin = valueModifierFunc(samples.Min(sampleSection => (double)sampleSection["I"]));
+                double iMax = valueModifierFunc(samples.Max(sampleSection => (double)sampleSection["I"]));
+                double uMin = valueModifierFunc(samples.Min(sampleSection => (double)sampleSection["U"]));
+                double uMax = valueModifierFunc(samples.Max(sampleSection => (double)sampleSection["U"]));
 
                 double iRange = Math.Max(absoluteMinimum, (scaling * (iMax - iMin)) / 2);
                 double uRange = Math.Max(absoluteMinimum, (scaling * (uMax - uMin)) / 2);
@@ -241,7 +241,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 
             // Both "3" and "U" entries map to voltage units. Only "I" entries use the ampere unit
             // for amplitude. Phase and frequency units do not depend on the prefix.
-            string generatorItem = selectedGeneratorDataTypeList.First().StartsWith("3") ? (type == "AMPLITUDE" ? "UNIT_V" : type == "PHASE" ? "UNIT_PHI" : "UNIT_FREQUENCY") :
+            string unitKey = selectedGeneratorDataTypeList.First().StartsWith("3") ? (type == "AMPLITUDE" ? "UNIT_V" : type == "PHASE" ? "UNIT_PHI" : "UNIT_FREQUENCY") :
                                    selectedGeneratorDataTypeList.First().StartsWith("U") ? (type == "AMPLITUDE" ? "UNIT_V" : type == "PHASE" ? "UNIT_PHI" : "UNIT_FREQUENCY") :
                                                                                            (type == "AMPLITUDE" ? "UNIT_A" : type == "PHASE" ? "UNIT_PHI" : "UNIT_FREQUENCY");
 
@@ -253,7 +253,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
             // Both "3" and "U" entries are titled U.
             valueAxis.Title = selectedGeneratorDataTypeList.First().StartsWith("3") ? "U" :
                               selectedGeneratorDataTypeList.First().StartsWith("U") ? "U" : "I";
-            valueAxis.Title += string.Format(" ({0})", S9aPrettify.Prettify(generatorItem));
+            valueAxis.Title += string.Format(" ({0})", S9aPrettify.Prettify(unitKey));
             Add(valueAxis);
             #endregion Axis 0 - Current, voltage, or Phase
 
@@ -535,16 +535,16 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
             }
 
             // valuesToShow must not be empty here, because First throws when no quantity varied.
-            string generatorItem = valuesToShow.First().StartsWith("3") ? (chosenType == "AMPLITUDE" ? "UNIT_V" : chosenType == "PHASE" ? "UNIT_PHI" : "UNIT_FREQUENCY") :
+            string unitKey = valuesToShow.First().StartsWith("3") ? (chosenType == "AMPLITUDE" ? "UNIT_V" : chosenType == "PHASE" ? "UNIT_PHI" : "UNIT_FREQUENCY") :
                        valuesToShow.First().StartsWith("U") ? (chosenType == "AMPLITUDE" ? "UNIT_V" : chosenType == "PHASE" ? "UNIT_PHI" : "UNIT_FREQUENCY") :
                                                               (chosenType == "AMPLITUDE" ? "UNIT_A" : chosenType == "PHASE" ? "UNIT_PHI" : "UNIT_FREQUENCY");
             #region Axes
             Axis valueAxis = new LinearAxis { Tag = PlotType.XY };
-            valueAxis.Title = generatorItem == "UNIT_FREQUENCY" ? "f" :
+            valueAxis.Title = unitKey == "UNIT_FREQUENCY" ? "f" :
                                          valuesToShow.First().StartsWith("U") ? S9aPrettify.Prettify("U") :
                                          valuesToShow.First().StartsWith("I") ? S9aPrettify.Prettify("I") :
                                          valuesToShow.First().StartsWith("3") ? S9aPrettify.Prettify("U") : "";
-            valueAxis.Title += string.Format(" ({0})", S9aPrettify.Prettify(generatorItem));
+            valueAxis.Title += string.Format(" ({0})", S9aPrettify.Prettify(unitKey));
             Add(valueAxis);
 
             Axis timeAxis = new LinearAxis { Tag = PlotType.XY };
@@ -580,61 +580,61 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
                 }
                 i++;
             }
-            string isChosenType = "AMPLITUDE";
+            string rangeType = "AMPLITUDE";
             double chosenMax = 0, chosenMin = Double.MaxValue;
             // For each generator, the amplitude is checked first and the frequency only if the
-            // amplitude is unchanged. minValueSum and maxX/maxY track that generator's range.
+            // amplitude is unchanged. generatorMin and maxX/maxY track that generator's range.
             // Generators whose values never change do not affect chosenMin or chosenMax; when
             // none changes (only the phase does), the value axis keeps OxyPlot's own range.
             for (int j = 0; j < axCount; j++)
             {
-                bool areAllValuesSame = true;
-                bool zoomification = false;
-                double maxX = 0, maxY = 0, minValueSum = double.MaxValue;
+                bool isFirstValue = true;
+                bool valuesChanged = false;
+                double maxX = 0, maxY = 0, generatorMin = double.MaxValue;
                 for (int k = 0; k < valueCount; k++)
                 {
                     double x = Double.Parse(values[j, k], CultureInfo.InvariantCulture);
                     double y = Double.Parse(frequencies[j, k], CultureInfo.InvariantCulture);
-                    if (areAllValuesSame)
+                    if (isFirstValue)
                     {
                         maxX = x;
                         maxY = y;
-                        areAllValuesSame = false;
+                        isFirstValue = false;
                     }
                     else
                     {
                         if (maxX != x)
                         {
-                            isChosenType = "AMPLITUDE";
-                            minValueSum = minValueSum < maxX ? minValueSum : maxX;
+                            rangeType = "AMPLITUDE";
+                            generatorMin = generatorMin < maxX ? generatorMin : maxX;
                             maxX = maxX > x ? maxX : x;
-                            minValueSum = minValueSum < x ? minValueSum : x;
-                            zoomification = true;
+                            generatorMin = generatorMin < x ? generatorMin : x;
+                            valuesChanged = true;
                         }
                         else if (maxY != y)
                         {
-                            isChosenType = "FREQUENCY";
-                            minValueSum = minValueSum < maxY ? minValueSum : maxY;
+                            rangeType = "FREQUENCY";
+                            generatorMin = generatorMin < maxY ? generatorMin : maxY;
                             maxY = maxY > y ? maxY : y;
-                            minValueSum = minValueSum < y ? minValueSum : y;
-                            zoomification = true;
+                            generatorMin = generatorMin < y ? generatorMin : y;
+                            valuesChanged = true;
                         }
                     }
                 }
 
-                if (isChosenType == "AMPLITUDE" && zoomification == true)
+                if (rangeType == "AMPLITUDE" && valuesChanged == true)
                 {
-                    double sum = maxX;
+                    double generatorMax = maxX;
 
-                    chosenMax = sum > chosenMax ? sum : chosenMax;
-                    chosenMin = minValueSum < chosenMin ? minValueSum : chosenMin;
+                    chosenMax = generatorMax > chosenMax ? generatorMax : chosenMax;
+                    chosenMin = generatorMin < chosenMin ? generatorMin : chosenMin;
                 }
-                else if (isChosenType == "FREQUENCY" && zoomification == true)
+                else if (rangeType == "FREQUENCY" && valuesChanged == true)
                 {
-                    double sum = maxY;
+                    double generatorMax = maxY;
 
-                    chosenMax = sum > chosenMax ? sum : chosenMax;
-                    chosenMin = minValueSum < chosenMin ? minValueSum : chosenMin;
+                    chosenMax = generatorMax > chosenMax ? generatorMax : chosenMax;
+                    chosenMin = generatorMin < chosenMin ? generatorMin : chosenMin;
                 }
             }
 
@@ -644,7 +644,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
                 {
                     // Only the time is used for the range. Each non-timeout record raises timeMax
                     // to the ceiling of 1.2 times its TIME. For example, 199.5 gives 240.
-                    double value = Double.Parse((string)generator[isChosenType], CultureInfo.InvariantCulture);
+                    double value = Double.Parse((string)generator[rangeType], CultureInfo.InvariantCulture);
                     if ((string)result["EVENT"] != "Timeout")
                     {
                         double eventTime = Double.Parse((string)result["TIME"], CultureInfo.InvariantCulture);

@@ -37,14 +37,14 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 
 			Legends.Add(new Legend { LegendBorder = OxyColors.Black, LegendBackground = OxyColors.White });
 
-			var trackerFormatDict = new Dictionary<string, ScatterSeries>();
+			var seriesByGeneratorNames = new Dictionary<string, ScatterSeries>();
 			var markerId = 1;
 
 			foreach (var recordSection in resultRecordList)
 			{
 				var pointList = new List<ScatterPoint>();
 
-				var noOffsets = true;
+				var sameOffsets = true;
 				double offsetToCompare = 0;
 
 				foreach (var generatorSection in recordSection["GENERATORS"].Where(g => generatorTypeHintList.Contains((string) g["NAME"])))
@@ -73,7 +73,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 								// record.
 								if (offsetToCompare != scatterPoint.X)
 								{
-									noOffsets = false;
+									sameOffsets = false;
 								}
 							}
 
@@ -82,24 +82,24 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 					}
 				}
 
-				if (pointList.Any() && noOffsets)
+				if (pointList.Any() && sameOffsets)
 				{
 					var firstPoint = pointList.First();
 
-					var pointListNameList = "";
+					var generatorNames = "";
 					foreach (var point in pointList)
 					{
-						pointListNameList += (string)point.Tag;
+						generatorNames += (string)point.Tag;
 					}
 
 					// The tag is overwritten with the concatenated generator names, e.g.
 					// "IL1IL2IL3", and that string is both the series key and its legend title, so
 					// records with the same generator set share one series and marker.
-					firstPoint.Tag = pointListNameList;
+					firstPoint.Tag = generatorNames;
 
-					if (trackerFormatDict.ContainsKey((string) firstPoint.Tag))
+					if (seriesByGeneratorNames.ContainsKey((string) firstPoint.Tag))
 					{
-						trackerFormatDict[(string) firstPoint.Tag].Points.Add(firstPoint);
+						seriesByGeneratorNames[(string) firstPoint.Tag].Points.Add(firstPoint);
 					}
 					else
 					{
@@ -114,7 +114,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 
 						newScatterPointsSeries.Points.Add(firstPoint);
 
-						trackerFormatDict.Add((string) firstPoint.Tag, newScatterPointsSeries);
+						seriesByGeneratorNames.Add((string) firstPoint.Tag, newScatterPointsSeries);
 
 						markerId++;
 					}
@@ -123,7 +123,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 
 			// Series are added only after all records are grouped, so each combination appears
 			// once in the legend whatever the record order.
-			foreach (var scatterSeriesKeyValue in trackerFormatDict)
+			foreach (var scatterSeriesKeyValue in seriesByGeneratorNames)
 			{
 				Series.Add(scatterSeriesKeyValue.Value);
 			}
@@ -140,7 +140,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 			if (!faultTypeList.Any())
 				faultTypeList = S9aMeta.ImpedanceFaultTypeList.ToList();
 
-			var bulk = test.Bulk["RESULT"]
+			var recordList = test.Bulk["RESULT"]
 				.Where(modeSection => modeList.Contains(modeSection.Name) && faultTypeList.Contains((string)modeSection["FAULTTYPE"]))
 				.ToList();
 
@@ -159,25 +159,25 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 			// Sections with a TIME tripped and are drawn as crosses; those without go to the
 			// circle series below, so each section lands in exactly one of the two.
 			faultScatters.Points.AddRange(
-				bulk.Where(modeSection => modeSection.Exists("TIME"))
+				recordList.Where(modeSection => modeSection.Exists("TIME"))
 					.Select(modeSection => new ScatterPoint((double)modeSection["ZL"]["REAL"], (double)modeSection["ZL"]["IMAGINARY"])
 						{ Tag = (string)S9aPrettify.Name(modeSection["TIME"]) + ": " + S9aPrettify.Value(modeSection["TIME"]).Value }));
 
 			Series.Add(faultScatters);
 
-			var gpsScatters = new ScatterSeries
+			var noTripScatters = new ScatterSeries
 							{
 								MarkerType = MarkerType.Circle,
 								MarkerStroke = OxyColors.Black,
 								MarkerFill = OxyColors.Transparent,
 							};
 
-			gpsScatters.Points.AddRange(
-				bulk.Where(modeSection => !modeSection.Exists("TIME"))
+			noTripScatters.Points.AddRange(
+				recordList.Where(modeSection => !modeSection.Exists("TIME"))
 					.Select(
 						modeSection => new ScatterPoint((double)modeSection["ZL"]["REAL"], (double)modeSection["ZL"]["IMAGINARY"])));
 
-			Series.Add(gpsScatters);
+			Series.Add(noTripScatters);
 		}
 
 		private void FillTestPreFaultFault(S9aReportTest test, IList<string> hintList)
@@ -196,18 +196,18 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 
 			// Starts at 0 and MaxValue so the first generator value sets both; with no matching
 			// generator they stay unchanged and feed the reference curve range as is.
-			var yMaxValue = 0d;
-			var yMinValue = Double.MaxValue;
+			var xMaxValue = 0d;
+			var xMinValue = Double.MaxValue;
 			// MAX_DURATION of the second STATE sets the height of the current limit lines, 1.3
 			// times this value.
 			var yMarkerLineValue = Double.Parse(testSection["SETTINGS"]["STATE", 1].All("MAX_DURATION")[0].Value, CultureInfo.InvariantCulture);
 
 			Legends.Add(new Legend { LegendBorder = OxyColors.Black, LegendBackground = OxyColors.White });
 
-			var trackerFormatDict = new Dictionary<string, ScatterSeries>();
+			var seriesByGeneratorNames = new Dictionary<string, ScatterSeries>();
 			var markerId = 1;
 
-			var defTimeReferenceCurve = false;
+			var defTimeUnderReferenceCurve = false;
 
 			if (testSection["SETTINGS"].Exists("REFERENCEGRAPHDATA") && testSection["SETTINGS"]["REFERENCEGRAPHDATA"].Any())
 			{
@@ -219,7 +219,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 					// Only the first CURVE decides the marker choice below; a Definite_Time_Under
 					// curve picks the lowest-current point of each record, any other type the
 					// highest.
-					defTimeReferenceCurve = (ReferenceCurveType) Enum.Parse(typeof (ReferenceCurveType), referenceCurveList.First()["TYPE"].Value) == ReferenceCurveType.Definite_Time_Under;
+					defTimeUnderReferenceCurve = (ReferenceCurveType) Enum.Parse(typeof (ReferenceCurveType), referenceCurveList.First()["TYPE"].Value) == ReferenceCurveType.Definite_Time_Under;
 				}
 			}
 
@@ -229,15 +229,15 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 
 				// Never cleared in this method, so every record with points is plotted, unlike the
 				// equal-offset check in FillTestIDMT.
-				var noOffsets = true;
+				var sameOffsets = true;
 
 				foreach (var generatorSection in recordSection["GENERATORS"].Where(g => generatorTypeHintList.Contains((string)g["NAME"])))
 				{
-					if (yMaxValue < (double)generatorSection[generatorOffsetFaultHint])
-						yMaxValue = (double)generatorSection[generatorOffsetFaultHint];
+					if (xMaxValue < (double)generatorSection[generatorOffsetFaultHint])
+						xMaxValue = (double)generatorSection[generatorOffsetFaultHint];
 
-					if (yMinValue > (double)generatorSection[generatorOffsetFaultHint])
-						yMinValue = (double)generatorSection[generatorOffsetFaultHint];
+					if (xMinValue > (double)generatorSection[generatorOffsetFaultHint])
+						xMinValue = (double)generatorSection[generatorOffsetFaultHint];
 
 					if (generatorSection[generatorOffsetFaultHint].Value != "0")
 					{
@@ -253,49 +253,49 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 					}
 				}
 
-				if (pointList.Any() && noOffsets)
+				if (pointList.Any() && sameOffsets)
 				{
-					var firstPoint = pointList.First();
-					var firstPointByX = pointList.First();
+					var highestPoint = pointList.First();
+					var lowestPoint = pointList.First();
 
 					foreach(var point in pointList)
 					{
-						// firstPoint ends as the highest offset and firstPointByX as the lowest;
+						// highestPoint ends as the highest offset and lowestPoint as the lowest;
 						// ties keep the earlier point.
-						firstPoint = firstPoint.X < point.X ? point : firstPoint;
-						firstPointByX = firstPointByX.X > point.X ? point : firstPointByX;
+						highestPoint = highestPoint.X < point.X ? point : highestPoint;
+						lowestPoint = lowestPoint.X > point.X ? point : lowestPoint;
 					}
 
 		            var pointListByCoord = new List<ScatterPoint>();
 					foreach(var point in pointList)
 					{
-						if (defTimeReferenceCurve)
+						if (defTimeUnderReferenceCurve)
 						{
-							if (point.X == firstPointByX.X)
+							if (point.X == lowestPoint.X)
 								pointListByCoord.Add(point);
 						}
 						else
 						{
-							if (point.X == firstPoint.X)
+							if (point.X == highestPoint.X)
 								pointListByCoord.Add(point);
 						}
 					}
 
 					// The chosen point is the same object collected in pointList, so setting its
 					// Tag below changes the point added to the series.
-					var pointForTrippingCurve = defTimeReferenceCurve ? firstPointByX : firstPoint;
+					var pointForTrippingCurve = defTimeUnderReferenceCurve ? lowestPoint : highestPoint;
 
-					var pointListNameList = "";
+					var generatorNames = "";
 					foreach (var point in pointListByCoord)
 					{
-						pointListNameList += (string)point.Tag;
+						generatorNames += (string)point.Tag;
 					}
 					
-					pointForTrippingCurve.Tag = pointListNameList;
+					pointForTrippingCurve.Tag = generatorNames;
 
-					if (trackerFormatDict.ContainsKey((string)pointForTrippingCurve.Tag))
+					if (seriesByGeneratorNames.ContainsKey((string)pointForTrippingCurve.Tag))
 					{
-						trackerFormatDict[(string)pointForTrippingCurve.Tag].Points.Add(pointForTrippingCurve);
+						seriesByGeneratorNames[(string)pointForTrippingCurve.Tag].Points.Add(pointForTrippingCurve);
 					}
 					else
 					{
@@ -310,14 +310,14 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 
 						newScatterPointsSeries.Points.Add(pointForTrippingCurve);
 
-						trackerFormatDict.Add((string)pointForTrippingCurve.Tag, newScatterPointsSeries);
+						seriesByGeneratorNames.Add((string)pointForTrippingCurve.Tag, newScatterPointsSeries);
 
 						markerId++;
 					}
 				}
 			}
 
-			foreach (var scatterSeriesKeyValue in trackerFormatDict)
+			foreach (var scatterSeriesKeyValue in seriesByGeneratorNames)
 			{
 				Series.Add(scatterSeriesKeyValue.Value);
 			}
@@ -349,19 +349,19 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 									i_set = Double.Parse(referenceCurve["I_SET"].Value, CultureInfo.InvariantCulture),
 									timeMultiplier = Double.Parse(referenceCurve["TM"].Value, CultureInfo.InvariantCulture),
 									DefTime = Double.Parse(referenceCurve["DEFTIME"].Value, CultureInfo.InvariantCulture),
-									I_max = yMaxValue*1.3
+									I_max = xMaxValue*1.3
 								}
 							);
 					}
 
 					if (curveList.Count() > 0)
 					{
-						var m_configExpertMode = (testSection["MACHINE_CONFIG"]["EXPERTMODE"].Value == "ON");
+						var expertMode = (testSection["MACHINE_CONFIG"]["EXPERTMODE"].Value == "ON");
 
 						// GetFinalCurve takes the list by ref; the inUse flags read below are
 						// evaluated after this call.
 						referenceTrippingCurve.Points.AddRange(
-							ReferenceCurveHelper.GetFinalCurve(ref curveList, m_configExpertMode, yMinValue, yMaxValue));
+							ReferenceCurveHelper.GetFinalCurve(ref curveList, expertMode, xMinValue, xMaxValue));
 
 						Series.Add(referenceTrippingCurve);
 
@@ -417,7 +417,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 					? "AMPLITUDE"
 					: hintList.Contains("PHASE") ? "PHASE" : hintList.Contains("FREQUENCY") ? "FREQUENCY" : "AMPLITUDE";
 
-			var generatorTypeHintList =
+			var generatorTypeHint =
 				hintList.Contains("U")
 					? "U"
 					: "I";
@@ -434,7 +434,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 			foreach(var generatorState0Section in testSection["SETTINGS"]["STATE", 0]["GENERATORS"].All())
 			{
 				// Contains, not StartsWith: every generator whose name holds the letter is drawn.
-				if(generatorState0Section["NAME"].Value.Contains(generatorTypeHintList))
+				if(generatorState0Section["NAME"].Value.Contains(generatorTypeHint))
 				{
 					PlotData plotDataSet = new PlotData(generatorState0Section["NAME"].Value);
 					var offset0 = Double.Parse(generatorState0Section[offsetFaultHint].Value, CultureInfo.InvariantCulture);
@@ -444,7 +444,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 
 					if (generatorState0Section.Exists(offsetFaultHint + "_RAMP"))
 					{
-						var genrampVariable = Double.Parse(generatorState0Section[offsetFaultHint + "_RAMP"].Value, CultureInfo.InvariantCulture);
+						var rampRate = Double.Parse(generatorState0Section[offsetFaultHint + "_RAMP"].Value, CultureInfo.InvariantCulture);
 						// Stays 0 when state 1 has no generator of this name, so the ramp then
 						// ends at offset 0.
 						double offset1 = 0;
@@ -462,7 +462,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 						// Ramp duration in milliseconds, assuming the ramp rate is per second;
 						// e.g. 1 to 5 at 2 per second gives 2000 ms. A rate of 0 yields an
 						// infinite or NaN time.
-						var rampTime = ((offset1 - offset0) / genrampVariable) * 1000;
+						var rampTime = ((offset1 - offset0) / rampRate) * 1000;
 
 						if (rampTime > maxValue)
 						{
@@ -557,7 +557,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 
 			if (testSection["RESULT"]["RECORD"].Exists("SAMPLES") && testSection["RESULT"]["RECORD"]["SAMPLES"].Any())
 			{
-				var innerTestSection = testSection["RESULT"]["RECORD"];
+				var recordSection = testSection["RESULT"]["RECORD"];
 				var plotSeries = new LineSeries
 				                 	{
 				                 		MarkerType = MarkerType.Circle,
@@ -569,7 +569,7 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 				plotSeries.TrackerFormatString = plotSeries.TrackerFormatString ?? "";
 
 				plotSeries.Points.AddRange(
-					innerTestSection["SAMPLES"].Select(
+					recordSection["SAMPLES"].Select(
 						sampleSection =>
 						new DataPoint((double) sampleSection["I"], (double) sampleSection["U"])));
 
@@ -583,17 +583,17 @@ namespace Dalleno.Adapters.S9aReport.OxyPlot
 				                		MarkerSize = 10
 				                	};
 
-				if (innerTestSection.Exists("KNEE_CURRENT"))
+				if (recordSection.Exists("KNEE_CURRENT"))
 				{
 					kneePoint.Points.Add(
 						new ScatterPoint(
-							(double) innerTestSection["KNEE_CURRENT"],
-							innerTestSection["KNEE_VOLTAGE"].Get<double>()));
+							(double) recordSection["KNEE_CURRENT"],
+							recordSection["KNEE_VOLTAGE"].Get<double>()));
 
-					kneePoint.LabelFormatString = Math.Round(innerTestSection["KNEE_CURRENT"].Get<double>(), 4) +
-					                              (string) S9aPrettify.Prettify("UNIT_KNEE_CURRENT") + " , " +
-					                              Math.Round(innerTestSection["KNEE_VOLTAGE"].Get<double>(), 4) +
-					                              (string) S9aPrettify.Prettify("UNIT_KNEE_VOLTAGE");
+					kneePoint.LabelFormatString = Math.Round(recordSection["KNEE_CURRENT"].Get<double>(), 4) +
+					                              S9aPrettify.Prettify("UNIT_KNEE_CURRENT") + " , " +
+					                              Math.Round(recordSection["KNEE_VOLTAGE"].Get<double>(), 4) +
+					                              S9aPrettify.Prettify("UNIT_KNEE_VOLTAGE");
 				}
 				kneePoint.LabelMargin = 10;
 				Series.Add(kneePoint);

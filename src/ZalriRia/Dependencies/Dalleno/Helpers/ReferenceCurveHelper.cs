@@ -106,13 +106,13 @@ namespace Dalleno.ZalriRia.Dependencies.Dalleno.Helpers
             // than the last winning time. Zero means no winner yet.
             double previousSmallest = 0;
 
-            double intervalEnd = MaxValue - minValue;
+            double intervalLength = MaxValue - minValue;
             for (int t = (1); t <= steps; t++)
             {
                 bool foundNewSmallest = false;
                 // The first sample is one step above minValue and the last equals MaxValue; for 0
                 // to 10 the samples are 0.01, 0.02 … 10.
-                double current = minValue + (intervalEnd / steps) * t;
+                double current = minValue + (intervalLength / steps) * t;
 
                 for (int n = 0; n < Curves.Count(); n++)
                 {
