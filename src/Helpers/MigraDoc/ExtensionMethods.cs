@@ -192,7 +192,7 @@ namespace Dalleno.Helpers.MigraDoc {
 					Font font = text.AppliedFont();
 					// Measuring needs a font name, so an unnamed font falls back to Normal.
 					if(font == null || font.Name == "") font = GlobalStyles.Styles[StyleNames.Normal].Font; // Cannot measure empty font
-					var d = new XFont( font.Name, (double)font.Size,
+					var xFont = new XFont( font.Name, (double)font.Size,
 						CSharp.SwitchValue<XFontStyle>.On( new bool[] { font.Bold, font.Italic }, ( boolarray1, boolarray2 ) => boolarray1.SequenceEqual( boolarray2 ) )
 							.Case( new bool[] { false, false }, () => XFontStyle.Regular )
 							.Case( new bool[] { true, false }, () => XFontStyle.Bold )
@@ -201,7 +201,7 @@ namespace Dalleno.Helpers.MigraDoc {
 							.Default() );
 					// A 1x1 point context is enough for measuring; nothing is drawn.
 					using(var measureContext = XGraphics.CreateMeasureContext( new XSize( 1, 1 ), XGraphicsUnit.Point, XPageDirection.Downwards ))
-						return measureContext.MeasureString( text.Content, d ).Width;
+						return measureContext.MeasureString( text.Content, xFont ).Width;
 				} )
 				// The stand-in text is measured in the character's own font.
 				.Case<Character>( character => new FormattedText { Font = character.AppliedFont().Clone() }.AddText( string.Concat( Enumerable.Repeat( CSharp.SwitchValue<string>.On( character.Char, null )

@@ -24,9 +24,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
             paragraph.Format.OutlineLevel = OutlineLevel.Level2;
             section.Elements.Add(paragraph);
 
-            Paragraph paragraph2 = new Paragraph();
-
-            section.Elements.Add(paragraph2);
+            section.Elements.Add(new Paragraph());
 
             Table tableBase = section.AddTable();
             tableBase.Rows.Alignment = RowAlignment.Center;
@@ -52,7 +50,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
             // Building each S9aReportTestDocumentObject writes the test into the section; the
             // resulting objects are not kept.
             group.TestList.Where(test => test.Include).ToList().Select(
-                testSection => new S9aReportTestDocumentObject(testSection, hintList, section)
+                test => new S9aReportTestDocumentObject(test, hintList, section)
             ).ToList().ForEach(sec =>
             {
                 counter++;

@@ -39,9 +39,9 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
             paragraphTitle.AddText(S9aPrettify.Prettify("Test_Report"));
             paragraphTitle.Format.OutlineLevel = OutlineLevel.Level1;
 
-            var tableHolding = new global::MigraDocCore.DocumentObjectModel.Tables.Table();
-            tableHolding.AddColumn();
-            var tr = tableHolding.AddRow();
+            var spacerTable = new global::MigraDocCore.DocumentObjectModel.Tables.Table();
+            spacerTable.AddColumn();
+            var tr = spacerTable.AddRow();
             tr.Height = Unit.FromCentimeter(1);
 
             var tableMetaInfo = new global::MigraDocCore.DocumentObjectModel.Tables.Table();
@@ -125,9 +125,9 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                     {
                         // Each insert goes to index 0, so the final order is title, spacer,
                         // metadata, spacer.
-                        section.Elements.InsertObject(0, tableHolding.Clone());
+                        section.Elements.InsertObject(0, spacerTable.Clone());
                         section.Elements.InsertObject(0, tableMetaInfo.Clone());
-                        section.Elements.InsertObject(0, tableHolding.Clone());
+                        section.Elements.InsertObject(0, spacerTable.Clone());
                     }
                     section.Elements.InsertObject(0, paragraphTitle.Clone());
                 }
@@ -189,19 +189,19 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                     image.Save(ms, image.RawFormat);
                     byte[] imageBytes = ms.ToArray();
 
-                    var imagePathString = ImageSource.FromBinary(Guid.NewGuid() + ".png", () => imageBytes);
+                    var imageSource = ImageSource.FromBinary(Guid.NewGuid() + ".png", () => imageBytes);
 
                     // Whichever of the 2 cm height and 10 cm width limits binds first sets the
                     // size; e.g. 400x100 px gives 2/100=0.02 and 10/400=0.025, so the height is
                     // fixed at 2 cm.
                     if (2.0 / image.Height < 10.0 / image.Width) // Height limit is lower than width limit
                     {
-                        paragraphLogo.AddImage(imagePathString).Height = Unit.FromCentimeter(2.0);
+                        paragraphLogo.AddImage(imageSource).Height = Unit.FromCentimeter(2.0);
                         headerCell.Add(paragraphLogo);
                     }
                     else // Width limit is lower than height limit
                     {
-                        paragraphLogo.AddImage(imagePathString).Width = Unit.FromCentimeter(10);
+                        paragraphLogo.AddImage(imageSource).Width = Unit.FromCentimeter(10);
                         headerCell.Add(paragraphLogo);
                     }
 

@@ -376,11 +376,11 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                                     // finds is kept or changes the output.
                                     if (amp != double.Parse(AMPLITUDE[i, j], CultureInfo.InvariantCulture))
                                     {
-                                        var test123 = GENERATOR[i].Name;
+                                        var generatorName = GENERATOR[i].Name;
                                     }
                                     else if (freq != double.Parse(FREQUENCY[i, j], CultureInfo.InvariantCulture))
                                     {
-                                        var test123 = GENERATOR[i].Name;
+                                        var generatorName = GENERATOR[i].Name;
                                     }
                                 }
                             }
@@ -404,12 +404,12 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                         }
                         var headerList = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("I set", REFERENCESTARTNAME), new KeyValuePair<string, string>("TM", S9aPrettify.Prettify("TM")), new KeyValuePair<string, string>("DEFTIME", S9aPrettify.Prettify("DEFTIME")), new KeyValuePair<string, string>("MINTIME", S9aPrettify.Prettify("MINTIME")) };
                         var valueList = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("curveType", ""), new KeyValuePair<string, string>("I set", item["SETTINGS"]["REFERENCEGRAPHDATA"]["MEASURED"].Value), new KeyValuePair<string, string>("TM", ""), new KeyValuePair<string, string>("DEFTIME", " " + S9aPrettify.Prettify("UNIT_PULSE_TIME")), new KeyValuePair<string, string>("MINTIME", " " + S9aPrettify.Prettify("UNIT_TIME")) };
-                        var h4 = new BulkItemListTableDocumentObject(curves, headerList, valueList);
+                        var referenceTable = new BulkItemListTableDocumentObject(curves, headerList, valueList);
                         // Width 140 is given without a unit, so MigraDoc reads it as points.
-                        h4.Columns[0].Width = 140;
-                        h4.Rows.LeftIndent = indentMargin;
-                        section.Add(h4);
-                        ((Paragraph)h4.Rows[0].Cells[0].Elements[0]).Format.Alignment = ParagraphAlignment.Left;
+                        referenceTable.Columns[0].Width = 140;
+                        referenceTable.Rows.LeftIndent = indentMargin;
+                        section.Add(referenceTable);
+                        ((Paragraph)referenceTable.Rows[0].Cells[0].Elements[0]).Format.Alignment = ParagraphAlignment.Left;
                     }
 
                     var hint = hintList.Contains("Preview") ? "Png"
@@ -417,7 +417,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                     if (hint == "Pdf")
                         hint = "Png";
 
-                    var item_RESULT_RECORDS = from i in item["RESULT"].ItemList where i.Name == "RECORD" select i;
+                    var resultRecords = from i in item["RESULT"].ItemList where i.Name == "RECORD" select i;
                     var modes = new List<string> { "AMPLITUDE", "PHASE", "FREQUENCY" };
                     bool[] anyModes = new bool[3];
                     List<string> allTypes = new List<string>();
@@ -460,7 +460,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
 
                     bool doAddImage = false;
                     var types2 = allTypes.Where(i => i.StartsWith("U") || i.StartsWith("I")).ToArray();
-                    foreach (var recordItem in item_RESULT_RECORDS)
+                    foreach (var recordItem in resultRecords)
                     {
                         var tripResultTimes = new List<double>();
                         bool add = true;
@@ -590,10 +590,10 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                                 {
                                     Dalleno.Helpers.MigraDoc.SlimLayoutSpacingTable.Fill(layoutTable);
                                     layoutTable.AddRow().Cells[0].Elements.Add(new Paragraph().Text(S9aPrettify.Value(generatorSection["NAME"], null).Value));
-                                    var aRow = new SlimLayoutTable().ColumnCount(2);
-                                    layoutTable.AddRow().Cells[0].Elements.Add(aRow);
+                                    var graphLayoutTable = new SlimLayoutTable().ColumnCount(2);
+                                    layoutTable.AddRow().Cells[0].Elements.Add(graphLayoutTable);
                                     var graphRow = new CenteringRow(false, false);
-                                    aRow.Rows.Add(graphRow);
+                                    graphLayoutTable.Rows.Add(graphRow);
                                     var graph = AdapterResolver.Resolve<Image>(test, new string [] { "Graph", hint, addedMode, mode });
                                     graphRow.Cells[graphRow.Cells.Count].Elements.Add(graph);
                                     graphRow.Height = Unit.FromCentimeter(9);
@@ -787,7 +787,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                                     // Each row lists its value strings in the order of the union
                                     // of all header names across records, with "" where a record
                                     // lacks a column, so every row has the same positions.
-                                    var headerRow = results.Select(rowSection => results.SelectMany(HeaderRowSection => S9aPrettify.PresentationItems(HeaderRowSection).Select(presentationItem => S9aPrettify.Name(presentationItem,null,null).Value)).Distinct().ToList().Select(header => S9aPrettify.PresentationItems(rowSection).Where(presentationItem => S9aPrettify.Name(presentationItem, null, null).Value == header).Select(presentationItem => S9aPrettify.Value(presentationItem, null).Value).SingleOrDefault() ?? "")).ToList();
+                                    var valueRows = results.Select(rowSection => results.SelectMany(HeaderRowSection => S9aPrettify.PresentationItems(HeaderRowSection).Select(presentationItem => S9aPrettify.Name(presentationItem,null,null).Value)).Distinct().ToList().Select(header => S9aPrettify.PresentationItems(rowSection).Where(presentationItem => S9aPrettify.Name(presentationItem, null, null).Value == header).Select(presentationItem => S9aPrettify.Value(presentationItem, null).Value).SingleOrDefault() ?? "")).ToList();
 
                                     double maxValue = 0;
                                     // The minimum starts at double.MaxValue and the maximum at 0.
@@ -838,38 +838,38 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
 
                                     var EXPERTMODE = item["MACHINE_CONFIG"]["EXPERTMODE"].Value == "ON";
 
-                                    var pointList2 = new List<string>();
-                                    foreach (IEnumerable<string> item_value in headerRow)
+                                    var referenceTimes = new List<string>();
+                                    foreach (IEnumerable<string> rowValues in valueRows)
                                     {
                                         var splitAfter = new List<string[]>();
-                                        foreach (string item_value2 in item_value)
+                                        foreach (string cellValue in rowValues)
                                         {
                                             // Only cells made of exactly three lines are used as
                                             // points; other cells add no value for this row.
-                                            if (item_value2.Split('\n').Count() == 3)
+                                            if (cellValue.Split('\n').Count() == 3)
                                             {
-                                                splitAfter.Add(item_value2.Split('\n'));
+                                                splitAfter.Add(cellValue.Split('\n'));
                                             }
                                         }
                                         var valuelist = new List<double>();
-                                        foreach (var value3 in splitAfter)
+                                        foreach (var cellLines in splitAfter)
                                         {
                                             // For "A" and "V" the first of the three lines is
                                             // parsed, otherwise the last one.
-                                            var value_ConvertedCurrent = (measured == "A" || measured == "V") ? value3.First() : value3.Last();
+                                            var valueLine = (measured == "A" || measured == "V") ? cellLines.First() : cellLines.Last();
                                             // Letters and spaces are stripped before parsing.
                                             // Punctuation is kept, so a decimal comma or a stray
                                             // sign can still make the parse fail.
-                                            valuelist.Add(Double.Parse(new string(value_ConvertedCurrent.Where(c => Char.IsDigit(c) || Char.IsPunctuation(c)).ToArray()), CultureInfo.InvariantCulture));
+                                            valuelist.Add(Double.Parse(new string(valueLine.Where(c => Char.IsDigit(c) || Char.IsPunctuation(c)).ToArray()), CultureInfo.InvariantCulture));
                                         }
                                         // One reference time per record row, in the same order as
                                         // the records, feeding the extra column.
-                                        pointList2.Add(ReferenceCurveHelper.GetFastestPoint(valuelist, referenceCurveList, EXPERTMODE, minValue, maxValue));
+                                        referenceTimes.Add(ReferenceCurveHelper.GetFastestPoint(valuelist, referenceCurveList, EXPERTMODE, minValue, maxValue));
                                     }
                                     resultValueTable = new BulkItemListTableDocumentObject(
                                                     item["RESULT"].All("RECORD"),
                                                     S9aPrettify.Prettify("Reference_time"),
-                                                    pointList2
+                                                    referenceTimes
                                             );
 
                                 }
@@ -930,10 +930,10 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
                     // Eventtable från början
                     if (eventTableItems != null && eventTableItems.Count > 0)
                     {
-                        var TableDocumentObject = new BulkItemListTableDocumentObject(eventTableItems);
-                        if (TableDocumentObject.Columns.Count > 7) TableDocumentObject.SetWidth(Unit.FromCentimeter(18));
-                        TableDocumentObject.Rows.LeftIndent = Unit.FromCentimeter(indentMargin);
-                        section.Add(TableDocumentObject);
+                        var eventTable = new BulkItemListTableDocumentObject(eventTableItems);
+                        if (eventTable.Columns.Count > 7) eventTable.SetWidth(Unit.FromCentimeter(18));
+                        eventTable.Rows.LeftIndent = Unit.FromCentimeter(indentMargin);
+                        section.Add(eventTable);
                     }
 
 
@@ -970,7 +970,7 @@ namespace Dalleno.Adapters.S9aReport.MigraDoc
 
 
                 }
-                ((DocumentObject) section).Tag = "Not empty...";
+                section.Tag = "Not empty...";
             }
             catch (Exception exception)
             {
