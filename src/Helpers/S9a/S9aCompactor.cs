@@ -75,16 +75,15 @@ namespace Dalleno.Helpers.S9a
         static List<TableRow> createMAINtable(BulkItem test)
         {
             List<BulkItem> states = new List<BulkItem>();
-            // Each list stays empty when its section or first entry is missing. The cast relies on
-            // All returning a List.
+            // Each list stays empty when its section or first entry is missing.
             if (test.Exists("SETTINGS", 0) && test["SETTINGS"].Exists("STATE", 0))
-                states = (List<BulkItem>)test["SETTINGS"].All("STATE");
+                states = test["SETTINGS"].All("STATE");
             List<BulkItem> results = new List<BulkItem>();
             if (test.Exists("RESULT", 0) && test["RESULT"].Exists("RECORD", 0))
-                results = (List<BulkItem>)test["RESULT"].All("RECORD");
+                results = test["RESULT"].All("RECORD");
             List<BulkItem> eventresults = new List<BulkItem>();
             if (test.Exists("EVENT_RESULT", 0) && test["EVENT_RESULT"].Exists("EVENT_RECORD", 0))
-                eventresults = (List<BulkItem>)test["EVENT_RESULT"].All("EVENT_RECORD");
+                eventresults = test["EVENT_RESULT"].All("EVENT_RECORD");
             List<TableRow> s9atable = new List<TableRow>();
             if (test["SETTINGS"]["MODE"].Value == "HOLD" && results.Count > 1)
             {
@@ -803,13 +802,13 @@ namespace Dalleno.Helpers.S9a
         {
             List<BulkItem> states = new List<BulkItem>();
             if (test.Exists("SETTINGS", 0) && test["SETTINGS"].Exists("STATE", 0))
-                states = (List<BulkItem>)test["SETTINGS"].All("STATE");
+                states = test["SETTINGS"].All("STATE");
             List<BulkItem> results = new List<BulkItem>();
             if (test.Exists("RESULT", 0) && test["RESULT"].Exists("RECORD", 0))
-                results = (List<BulkItem>)test["RESULT"].All("RECORD");
+                results = test["RESULT"].All("RECORD");
             List<BulkItem> resultevents = new List<BulkItem>();
             if (test.Exists("EVENT_RESULT", 0) && test["EVENT_RESULT"].Exists("EVENT_RECORD", 0))
-                resultevents = (List<BulkItem>)test["EVENT_RESULT"].All("EVENT_RECORD");
+                resultevents = test["EVENT_RESULT"].All("EVENT_RECORD");
 
             List<TableRow> s9atable = new List<TableRow>();
             if (test["MACHINE_CONFIG"]["EXPERTMODE"].Value == "ON")
@@ -905,13 +904,13 @@ namespace Dalleno.Helpers.S9a
         {
             List<BulkItem> states = new List<BulkItem>();
             if (test.Exists("SETTINGS", 0) && test["SETTINGS"].Exists("STATE", 0))
-                states = (List<BulkItem>)test["SETTINGS"].All("STATE");
+                states = test["SETTINGS"].All("STATE");
             List<BulkItem> results = new List<BulkItem>();
             if (test.Exists("RESULT", 0) && test["RESULT"].Exists("RECORD", 0))
-                results = (List<BulkItem>)test["RESULT"].All("RECORD");
+                results = test["RESULT"].All("RECORD");
             List<BulkItem> resultevents = new List<BulkItem>();
             if (test.Exists("EVENT_RESULT", 0) && test["EVENT_RESULT"].Exists("EVENT_RECORD", 0))
-                resultevents = (List<BulkItem>)test["EVENT_RESULT"].All("EVENT_RECORD");
+                resultevents = test["EVENT_RESULT"].All("EVENT_RECORD");
 
             List<TableRow> s9atable = new List<TableRow>();
             // Every state needs its own event record and result record, because all three lists

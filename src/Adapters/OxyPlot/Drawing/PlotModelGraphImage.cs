@@ -12,9 +12,7 @@ namespace Dalleno.Adapters.OxyPlot.Drawing
         /// </summary>
         public static Image Create(PlotModel plotModel)
         {
-            var graph = new PngExporter().ExportToBitmap(plotModel);
-
-            return graph;
+            return new PngExporter().ExportToBitmap(plotModel);
         }
     }
 }

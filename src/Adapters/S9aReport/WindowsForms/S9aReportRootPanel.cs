@@ -25,8 +25,6 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
             SlimLayoutSpacingPanel allSecPanel = new SlimLayoutSpacingPanel().SizeAuto().ColumnCount(3);
             SlimLayoutSpacingPanel repSecPanel = new SlimLayoutSpacingPanel().SizeAuto().ColumnCount(1);
 
-            var header = root.HeaderText;
-            var footer = root.FooterText1;
             var txtReportHeader = new TextBox();
             txtReportHeader.Text = root.HeaderText;
             txtReportHeader.CenterVert(false);

@@ -88,9 +88,6 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
                 logo.Image = Image.FromFile(root.LogoLocation);
             }
 
-            var hdrtextvars = root.HeaderText;
-            var up = root.FooterText1;
-
             tbxheader.Text = root.HeaderText;
             tbxheader.CenterVert(false);
             tbxheader.CenterHoriz(false);

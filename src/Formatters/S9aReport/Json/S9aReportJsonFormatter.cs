@@ -183,8 +183,6 @@ namespace Dalleno.Formatters.S9aReport.Json
                 return (T)SwitchValue<object>.On(typeof(T), null)
                     .Case(typeof(S9aReportRoot), () =>
                     {
-                        var parrentBulk = bulk;
-
                         var version = (int)jToken["Version"];
                         var includeCreated = (bool)jToken["IncludeCreated"];
                         var mergeMetaInfoWithHeader = (bool)jToken["MergeMetaWithHeader"];
@@ -210,7 +208,7 @@ namespace Dalleno.Formatters.S9aReport.Json
                         var footerText2 = jtokenTemplate["FooterText2"].Select(childJtoken => (string)childJtoken["FooterText"]).ToList();
                         var logoLocation = (string)jtokenTemplate["LogoLocation"];
 
-                        return new S9aReportRoot(parrentBulk, version, childList, showHeader, showHeaderOnAllPages, showFooter, showFooterOnAllPages, headerText, headerText1,
+                        return new S9aReportRoot(bulk, version, childList, showHeader, showHeaderOnAllPages, showFooter, showFooterOnAllPages, headerText, headerText1,
                             headerText2, footerText1, footerText2, logoLocation, reverseHeaderLogo, reportMetaData, reportMetaDataLabels,
                             mergeMetaInfoWithHeader, includeCreated);
                     })
