@@ -1,5 +1,6 @@
 using Dalleno.Adapters.OxyPlot;
 using Dalleno.Adapters.OxyPlot.IO;
+using Dalleno.Helpers.CSharp;
 using Dalleno.Helpers.S9a;
 using Dalleno.Helpers.WindowsForms;
 using OxyPlot;
@@ -35,8 +36,8 @@ namespace Dalleno.Adapters.OxyPlot.WindowsForms
 
       var exportInfoList = new[]
       {
-        new { Hint = "Png", Filter = "Portable Network Graphics (*.png)|*.png" },
-        new { Hint = "Svg", Filter = "Scalable Vector Graphics (*.svg)|*.svg" }
+        new { Hint = "Png", Filter = FileMeta.PngFileDialogFilter },
+        new { Hint = "Svg", Filter = FileMeta.SvgFileDialogFilter }
       };
 
       for (var i = 0; i < exportInfoList.Length; i++)

@@ -9,6 +9,7 @@ using System.Runtime.Serialization;
 using Dalleno.Bulk;
 using Dalleno.Formatters.Bulk.Bulk;
 using Dalleno.Formatters.S9aReport.Json;
+using Dalleno.Helpers.CSharp;
 using Dalleno.Helpers.S9a;
 using Dalleno.Helpers.WindowsForms;
 using Dalleno.S9aReport;
@@ -324,7 +325,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
         private bool TryOpen()
         {
             if (!TryClose()) { return false; }
-            var dialog = new OpenFileDialog() { Filter = "LANLEDEX 900 tests (*.s9a;*.s9r1)|*.s9a;*.s9r1|All files (*.*)|*.*" };
+            var dialog = new OpenFileDialog() { Filter = S9aMeta.S9aFileDialogFilter + "|" + FileMeta.AllFileDialogFilter };
             if (dialog.ShowDialog() == DialogResult.Cancel) { return false; }
             return ProcessOpen(dialog.FileName);
         }
@@ -350,14 +351,14 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
 
         private bool TrySaveAs()
         {
-            var dialog = new SaveFileDialog() { Filter = "LANLEDEX 900 tests (*.s9r1)|*.s9r1" };
+            var dialog = new SaveFileDialog() { Filter = S9aMeta.S9aSaveFileDialogFilter };
             if (dialog.ShowDialog() == DialogResult.Cancel) { return false; }
             return ProcessSaveAs(dialog.FileName);
         }
 
         private bool TryReportSaveAs()
         {
-            var dialog = new SaveFileDialog() { Filter = "Portable Document Format (*.pdf)|*.pdf" };
+            var dialog = new SaveFileDialog() { Filter = FileMeta.PdfFileDialogFilter };
             if (dialog.ShowDialog() == DialogResult.Cancel) { return false; }
             return ProcessReportSaveAs(dialog.FileName);
         }

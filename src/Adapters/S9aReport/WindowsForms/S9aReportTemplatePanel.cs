@@ -158,7 +158,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
             {
                 Dalleno.Formatters.S9aReport.Json.S9aReportJsonFormatter Formatter = new Dalleno.Formatters.S9aReport.Json.S9aReportJsonFormatter();
                 OpenFileDialog ofd = new OpenFileDialog();
-                ofd.Filter = "LANLEDEX 900 Template (*.s9t)|*.s9t";
+                ofd.Filter = S9aMeta.S9TFileDialogFilter;
                 // Any result other than Cancel goes ahead and loads the chosen file.
                 if(ofd.ShowDialog() != DialogResult.Cancel)
                 {
@@ -226,7 +226,7 @@ namespace Dalleno.Adapters.S9aReport.WindowsForms
             btnsaveAs.Click += (sender, args) =>
             {
                 SaveFileDialog sfd = new SaveFileDialog();
-                sfd.Filter = "LANLEDEX 900 Template (*.s9t)|*.s9t";
+                sfd.Filter = S9aMeta.S9TFileDialogFilter;
 
                 if (sfd.ShowDialog() != DialogResult.Cancel)
                 {
